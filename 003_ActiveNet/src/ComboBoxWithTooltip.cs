@@ -1,0 +1,62 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace ActiveNet
+{
+    /// <summary>
+    /// Owner-drawn combo box that shows each item's tooltip when it is selected in the drop-down.
+    /// </summary>
+    public class ComboBoxWithTooltip : ComboBox
+    {
+        private readonly ToolTip toolTip1 = new ToolTip();
+
+        public ComboBoxWithTooltip()
+        {
+            // Owner drawing is required for OnDrawItem to be called.
+            DrawMode = DrawMode.OwnerDrawFixed;
+        }
+        internal class ComboBoxWithTooltipItem
+        {
+            public ComboBoxWithTooltipItem()
+            {
+                Tooltip = "";
+            }
+            public object Item { get; set; }
+            public object Tooltip { get; set; }
+
+            public override string ToString()
+            {
+                return Item.ToString();
+            }
+        }
+
+        protected override void OnDrawItem(DrawItemEventArgs e)
+        {
+            // An index of -1 is passed when there is no item to draw.
+            if (e.Index < 0) return;
+            // Items must be ComboBoxWithTooltipItem; any other type gives null and fails on the
+            // next line.
+            var stringItem = Items[e.Index] as ComboBoxWithTooltipItem;
+            string itemText = stringItem.ToString();
+
+            e.DrawBackground();
+
+            using (var br = new SolidBrush(e.ForeColor))
+                e.Graphics.DrawString(itemText, e.Font, br, e.Bounds);
+
+            if ((e.State & DrawItemState.Selected) == DrawItemState.Selected)
+                toolTip1.Show(stringItem.Tooltip.ToString(), this, e.Bounds.Right, e.Bounds.Bottom);
+
+            e.DrawFocusRectangle();
+        }
+
+        protected override void OnDropDownClosed(EventArgs e)
+        {
+            // Hides the tooltip that stays shown after the last selected item once the list
+            // closes.
+            toolTip1.Hide(this);
+            base.OnDropDownClosed(e);
+        }
+    }
+}
