@@ -135,6 +135,54 @@ namespace TorviTra
             ERR_UNKNOWN_ESB_VERSION, // 230
             ERR_NO_SUCH_CARTRIDGE, // 231
 
+            /// <summary>
+            /// Radio-2 protocol codes, from 232 on.
+            /// </summary>
+            NOTUSED, // 232
+            READ_VALUE,
+            WRITE_VALUE,
+            CART_CALIBRATION,
+            MANUAL_DRIVE,
+            ACCELEROMETER,
+            READ_CARTRIDGE_IDS,
+            READ_CARTRIDGE_RECORDS,
+            WRITE_TOOL_CONFIG,
+            READ_CART_ADCS,
+            CALC_EXIT,
+            READ_TOOL_CONFIG,
+            TOOL_STATUS,
+            PacketToolLightDimming,
+            PacketToolLightOff,
+            PacketToolBatteryRemoved, // 247
+
+            CFT_SUCCESS, // 248
+            CMD_CFT_SUCCESS,
+            KEYPRESS_SUCCESS,
+            CMD_KEYPRESS_SUCCESS,
+            TOOL_SUCCESS,
+            CMD_TOOL_SUCCESS,
+            COMP_SUCCESS,
+            CMD_COMP_SUCCESS, // 255
+
+            /// <summary>
+            /// The status codes by number, as the user interface shows them.
+            /// </summary>
+            s200 = ERR_UNITS,
+            s201 = ERR_BATADJUST,
+            s202 = ERR_LOWBAT_OFF,
+            s204 = ERR_TOOL_NOT_FOUND,
+            s210 = ERR_NO_CMD_ACK_TL_CHK,
+            s211 = ERR_NO_STAT_ACK_TL_CHK,
+            s212 = ERR_NO_CMD_ACK_SHUTDN,
+            s213 = ERR_NO_STAT_ACK_SHUTDN,
+            s214 = ERR_NO_CMD_ACK_CALTBL,
+            s215 = ERR_NO_STAT_ACK_CALTBL,
+            s216 = ERR_NO_CMD_ACK_ADJUST,
+            s217 = ERR_NO_STAT_ACK_ADJUST,
+            s223 = ERR_COMMAND_BUSY,
+            s229 = ERR_UNKNOWN_COMMAND,
+            s230 = ERR_UNKNOWN_ESB_VERSION,
+            s231 = ERR_NO_SUCH_CARTRIDGE,
         }
 
         /// <summary>
@@ -181,6 +229,11 @@ namespace TorviTra
             UNT_CURRENT_HIGH = 0x8A,
 
             UNT_SENSOR_JUMP = 0x8B,
+
+            // Radio-2 tool states that carry no battery or cartridge data
+            AESEARCH_MAX_CURRENT = 0x8C,
+            COMMS_MACERROR = 0x8D,
+            SYSTEM_ASLEEP = 0x8E,
         }
     }
 }

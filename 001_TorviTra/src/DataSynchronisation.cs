@@ -157,7 +157,7 @@ namespace TorviTra
             }
             // Item1 is the number of distinct unknown interface serials; Item2 is the number of
             // rows deleted, which stays 0 when store is false.
-            return Tuple.Create(list.Count, deletedCount);
+            return Tuple<Int32, Int32>.Create(list.Count, deletedCount);
         }
 
         private static List<int> SingleIntDataReader(SQLiteDataReader rdr) {

@@ -72,7 +72,8 @@ namespace TorviTra
             RecordNotFound,
             ErrorDeletingRecord,
             ErrorStoringRecord,
-            RecordExists
+            RecordExists,
+            InvalidAction
         }
 
         public enum PacketSource : byte
@@ -81,7 +82,8 @@ namespace TorviTra
             ActiveNet,
             CNC,
             User,
-            WebUI
+            WebUI,
+            Mobile
         }
         
         /// <summary>
@@ -103,7 +105,20 @@ namespace TorviTra
             NoRecordForToolId,
             UnknownCommand,
             UnknownEsbVersion,
-            NoSuchCartridge
+            NoSuchCartridge,
+            CheckCartridge,
+            Success_Client,
+            Success_Server,
+            Fail_CompensationFailed,
+            Fail_ZeroComp_TooBig,
+            RxCmdOk,
+            RxProgressOk,
+            RxLightsDimmedFailed,
+            RxLightsOffFailed,
+            RxBatteryRemoved,
+            RxNoConnection,
+            RxNoCmdResponse,
+            RxNoProgressResponse
         }
 
         /// <summary>

@@ -36,7 +36,9 @@ namespace TorviTra
             Reboot,
             UpdVersion,
             Error,
-            Calibrated
+            Calibrated,
+            AGCStrengthAdjust,
+            AGCVoltageAdjust
         }
 
         #endregion

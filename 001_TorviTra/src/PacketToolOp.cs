@@ -42,7 +42,15 @@ namespace TorviTra
             CartridgeRecords,
             ToolConfiguration,
             ReadCartridgeADCs,
-            ToolParameters
+            ToolParameters,
+            CartridgeCalibration,
+            Accelerometer,
+            WriteToolConfiguration,
+            ReturnToNormalMode,
+            ReadCartridgeId,
+            Configure,
+            KeyPress,
+            ToolCalGet
         }
 
         #endregion

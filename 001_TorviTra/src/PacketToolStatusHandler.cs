@@ -47,7 +47,7 @@ namespace TorviTra
         {
             PacketToolStatus returnValue;
             _pendingToolStatusPacket = null;
-            string sql = string.Format("SELECT * FROM ToolStatus WHERE Status={0} AND Retries<3 ORDER BY Timestamp", (byte)PacketHeader.PacketStatus.Pending);
+            string sql = string.Format("SELECT * FROM ToolStatus WHERE Status={0} AND Retries<3 ORDER BY Timestamp", (byte)PacketHeader.PacketStatus.Queued);
             try
             {
                 using (SQLiteCommand sqlCmd = new SQLiteCommand(sql, SQLiteCommonConnection.Connection))

@@ -151,7 +151,7 @@ namespace TorviTra
             SQLiteCommand cmd = new SQLiteCommand("INSERT INTO Writeback (UserCode,Value,Status,Timestamp) VALUES (@UserCode,@Value,@Status,@Timestamp)", SQLiteCommonConnection.Connection);
             cmd.Parameters.AddWithValue("@UserCode", _data.userCode);
             cmd.Parameters.AddWithValue("@Value", _data.value);
-            cmd.Parameters.AddWithValue("@Status", (byte)PacketHeader.PacketStatus.Pending);
+            cmd.Parameters.AddWithValue("@Status", (byte)PacketHeader.PacketStatus.Queued);
             cmd.Parameters.AddWithValue("@Timestamp", new DateTime((long)Timestamp, DateTimeKind.Utc));
             return cmd;
         }

@@ -60,6 +60,7 @@ namespace TorviTra
                 Move,
 				Delete,
 				DeleteFolder,
+				CopyIfNewer,
 			}
 
 			public string Filename

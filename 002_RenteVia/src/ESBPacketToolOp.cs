@@ -167,10 +167,10 @@ namespace RenteVia
                 case PacketToolOp.Instructions.Accelerometer:
                     opcode = Constants.OpCode.ACCELEROMETER;
                     break;
-                case PacketToolOp.Instructions.ReadCartridgeIDs:
+                case PacketToolOp.Instructions.CartridgeIDs:
                     opcode = Constants.OpCode.READ_CARTRIDGE_IDS;
                     break;
-                case PacketToolOp.Instructions.ReadCartridgeRecords:
+                case PacketToolOp.Instructions.CartridgeRecords:
                     opcode = Constants.OpCode.READ_CARTRIDGE_RECORDS;
                     break;
                 case PacketToolOp.Instructions.WriteToolConfiguration:
@@ -183,7 +183,7 @@ namespace RenteVia
                     // Returning to normal mode is sent as the CALC_EXIT opcode.
                     opcode = Constants.OpCode.CALC_EXIT;
                     break;
-                case PacketToolOp.Instructions.ReadToolConfiguration:
+                case PacketToolOp.Instructions.ToolParameters:
                     opcode = Constants.OpCode.READ_TOOL_CONFIG;
                     break;
             }

@@ -36,7 +36,7 @@ namespace RenteVia
      
                     var rv = new ToolOpDataReadValue();
                     rv.Address = readValue.Address;
-                    rv.DataType = readValue.DataType;
+                    rv.DataType = (ToolOpDataReadValue.Types)readValue.DataType;
                     // The value is narrowed to int, so values outside the int range wrap.
                     rv.Value = (int)readValue.Value;
                     result = rv.ToArray();
@@ -50,7 +50,7 @@ namespace RenteVia
                     var wv = new ToolOpDataWriteValue();
                     wv.Address = writeValue.Address;
                     wv.Value = (int)writeValue.Value;
-                    wv.ValueType = writeValue.DataType;
+                    wv.ValueType = (ToolOpDataWriteValue.Types)writeValue.DataType;
                     result = wv.ToArray();
 
                     break;
@@ -63,7 +63,7 @@ namespace RenteVia
 
                     break;
                 
-                case PacketToolOp.Instructions.ReadCartridgeIDs:
+                case PacketToolOp.Instructions.CartridgeIDs:
                     var readCartIDs = new ToolOpCartridgeIDs();
                     readCartIDs.Parse(toolOp.Additional);
                 
@@ -76,7 +76,7 @@ namespace RenteVia
             
                     break;
                 
-                case PacketToolOp.Instructions.ReadCartridgeRecords:
+                case PacketToolOp.Instructions.CartridgeRecords:
                     var readCartRecords = new ToolOpCartridgeRecords();
                     readCartRecords.Parse(toolOp.Additional);
 
@@ -141,7 +141,7 @@ namespace RenteVia
                     result = new byte[0];
                     break;
                 
-                case PacketToolOp.Instructions.ReadToolConfiguration:
+                case PacketToolOp.Instructions.ToolParameters:
                 {
                     var readToolConfig = new ToolOpToolParameters();
                     readToolConfig.Parse(toolOp.Additional);
@@ -206,36 +206,34 @@ namespace RenteVia
                     
                     var readValue = new ToolOpReadValue();
                     readValue.Address = rva.Address;
-                    readValue.DataType = rva.DataType;
+                    readValue.DataType = (ToolOpReadValue.Type)rva.DataType;
                     // The value is widened to long, so the text form holds any int without loss.
                     readValue.Value = (long)rva.Value;
                     result = readValue.ToString();
                 }
                 break;
                 
-                case PacketToolOp.Instructions.ReadCartridgeIDs:
+                case PacketToolOp.Instructions.CartridgeIDs:
                 {
                     var rcida = new ToolOpDataCartridgeIDs();
                     rcida.FromArray(array);
                     
                     var readCartIDs = new ToolOpCartridgeIDs();
-                    // The count copied is the length of the fixed text-side array. A reply with
-                    // fewer ids makes this throw.
-                    Array.Copy(rcida.CartridgeIDs, readCartIDs.CartridgeID, readCartIDs.CartridgeID.Length);
+                    // The reply carries its own count of ids.
+                    Array.Copy(rcida.CartridgeIDs, readCartIDs.CartridgeID, rcida.CartridgeIDs.Length);
                     result = readCartIDs.ToString();
                 }
                 break;
                 
-                case PacketToolOp.Instructions.ReadCartridgeRecords:
+                case PacketToolOp.Instructions.CartridgeRecords:
                 {
                     var rcra = new ToolOpDataCartridgeRecords();
                     rcra.FromArray(array);
                     var readCartRecords = new ToolOpCartridgeRecords();
                     readCartRecords.NumAdjustmentProceduresStartedOnTool = rcra.AdjustmentsStarted;
 
-                    // The loop runs over the text-side record array, so the reply must hold at
-                    // least that many records.
-                    for (int i = 0; i < readCartRecords.CartridgeRecords.Length; i++)
+                    // The loop runs over the records the reply carries.
+                    for (int i = 0; i < rcra.CartridgeRecords.Length; i++)
                     {
                         readCartRecords.CartridgeRecords[i].CartridgeID = rcra.CartridgeRecords[i].CartridgeId;
                         readCartRecords.CartridgeRecords[i].DateFirstInstalled = rcra.CartridgeRecords[i].DateFirstInstalled;
@@ -288,7 +286,7 @@ namespace RenteVia
                 }
                 break;
                 
-                case PacketToolOp.Instructions.ReadToolConfiguration:
+                case PacketToolOp.Instructions.ToolParameters:
                 {
                     var tca = new ToolOpDataToolParameters();
                     tca.FromArray(array);
@@ -310,9 +308,8 @@ namespace RenteVia
                     readToolConfig.Parameters.WarmupSeconds = tca.WarmupSeconds;
                     readToolConfig.NumAdjustmentProceduresStartedOnTool = tca.AdjustmentsStarted;
 
-                    // As with cartridge records, the reply must hold at least as many records as
-                    // the text-side array.
-                    for (int i = 0; i < readToolConfig.CartridgeRecords.Length; i++)
+                    // As with cartridge records, the loop runs over the records the reply carries.
+                    for (int i = 0; i < tca.CartridgeRecords.Length; i++)
                     {
                         readToolConfig.CartridgeRecords[i].CartridgeID = tca.CartridgeRecords[i].CartridgeId;
                         readToolConfig.CartridgeRecords[i].DateFirstInstalled = tca.CartridgeRecords[i].DateFirstInstalled;

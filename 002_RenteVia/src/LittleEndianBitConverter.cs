@@ -1,3 +1,5 @@
+using TorviTra;
+
 namespace RenteVia
 {
     /// <summary>
@@ -15,9 +17,9 @@ namespace RenteVia
             return true;
         }
 
-        public sealed override Endianness Endianness
+        public sealed override TorviTra.Endianness Endianness
         {
-            get { return Endianness.LittleEndian; }
+            get { return TorviTra.Endianness.LittleEndian; }
         }
 
         #endregion

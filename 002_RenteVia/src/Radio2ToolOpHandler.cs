@@ -46,7 +46,7 @@ namespace RenteVia
                     _toolOpData.Parse(packet.Additional);
                     break;
 
-                case TorviTra.PacketToolOp.Instructions.DriveUnit:
+                case TorviTra.PacketToolOp.Instructions.ManualDrive:
                     _toolOpData = new ToolOpManualDrive();
                     _toolOpData.Parse(packet.Additional);
                     if (QUAVIRAInfo.IsQUAVIRA)
@@ -59,25 +59,32 @@ namespace RenteVia
                     }
                     break;
 
-                case TorviTra.PacketToolOp.Instructions.GetCartridgeIDs:
+                case TorviTra.PacketToolOp.Instructions.CartridgeIDs:
                     _toolOpData = new ToolOpCartridgeIDs();
                     _toolOpData.Parse(packet.Additional);
                     break;
-                case TorviTra.PacketToolOp.Instructions.GetCartridgeRecords:
+                case TorviTra.PacketToolOp.Instructions.CartridgeRecords:
                     _toolOpData = new ToolOpCartridgeRecords();
                     _toolOpData.Parse(packet.Additional);
                     break;
-                case TorviTra.PacketToolOp.Instructions.GetToolConfiguration:
+                case TorviTra.PacketToolOp.Instructions.ToolConfiguration:
                     _toolOpData = new ToolOpToolConfiguration();
                     _toolOpData.Parse(packet.Additional);
                     break;
-                case TorviTra.PacketToolOp.Instructions.GetCartridgeADCs:
+                case TorviTra.PacketToolOp.Instructions.ReadCartridgeADCs:
                     _toolOpData = new ToolOpCartridgeADCs();
                     _toolOpData.Parse(packet.Additional);
                     break;
-                case TorviTra.PacketToolOp.Instructions.GetToolParameters:
+                case TorviTra.PacketToolOp.Instructions.ToolParameters:
                     _toolOpData = new ToolOpToolParameters();
                     _toolOpData.Parse(packet.Additional);
+                    break;
+
+                case TorviTra.PacketToolOp.Instructions.CartridgeCalibration:
+                case TorviTra.PacketToolOp.Instructions.WriteToolConfiguration:
+                case TorviTra.PacketToolOp.Instructions.ReturnToNormalMode:
+                    // These are checked when their body is built for the tool.
+                    _toolOpData = new ToolOpData(packet.Instruction);
                     break;
 
                 default:

@@ -284,7 +284,7 @@ namespace RenteVia
 
                 // While the handler is still in the None, Command or Progress state, its timers
                 // are re-armed for another attempt. Any other state ends the action.
-                if (_esbHandler.ESBActivity == ESBHandler.Activity.None || _esbHandler.ESBActivity == ESBHandler.Activity.Command || _esbHandler.ESBActivity == ESBHandler.Activity.Progress)
+                if (_esbHandler.ESBActivity == ESBHandler.Activity.Unset || _esbHandler.ESBActivity == ESBHandler.Activity.Command || _esbHandler.ESBActivity == ESBHandler.Activity.Progress)
                 {
                     _esbHandler.SetTimers(_intervalTimer, _timeoutTimer);
                 }

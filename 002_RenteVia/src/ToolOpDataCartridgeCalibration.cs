@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using System.IO;
+using TorviTra;
 
 namespace RenteVia
 {
@@ -77,8 +78,9 @@ namespace RenteVia
 
         public void FromArray(byte[] array)
         {
-            Contract.Requires<System.IndexOutOfRangeException>(array != null, "Array not declared");
-            Contract.Requires<System.IndexOutOfRangeException>(((array.Length & 1) == 0), "Invalid array length");
+            if (array == null) throw new System.IndexOutOfRangeException("Array not declared");
+            // 13 bytes of fields and 2 per value, so a valid length is always odd.
+            if ((array.Length & 1) == 0) throw new System.IndexOutOfRangeException("Invalid array length");
 
             MemoryStream stream = new MemoryStream(array);
             using (var br = new EndianBinaryReader(new BigEndianBitConverter(), stream))

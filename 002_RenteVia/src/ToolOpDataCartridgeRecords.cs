@@ -2,6 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using System.Linq;
 using System.IO;
+using TorviTra;
 
 namespace RenteVia
 {

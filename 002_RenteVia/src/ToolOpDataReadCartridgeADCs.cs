@@ -1,5 +1,6 @@
 using System.Runtime.Serialization;
 using System.IO;
+using TorviTra;
 
 namespace RenteVia
 {

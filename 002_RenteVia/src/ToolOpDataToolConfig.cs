@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using System.IO;
+using TorviTra;
 
 namespace RenteVia
 {

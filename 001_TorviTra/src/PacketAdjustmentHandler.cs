@@ -1,0 +1,13 @@
+namespace TorviTra
+{
+    public sealed class PacketAdjustmentHandler : PacketHandler<PacketAdjustment>
+    {
+        #region constructors
+        public PacketAdjustmentHandler(string connectionString)
+            : base(connectionString)
+        {
+
+        }
+        #endregion
+    }
+}
