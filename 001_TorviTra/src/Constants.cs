@@ -136,9 +136,10 @@ namespace TorviTra
             ERR_NO_SUCH_CARTRIDGE, // 231
 
             /// <summary>
-            /// Radio-2 protocol codes, from 232 on.
+            /// Radio-2 protocol codes, in the free range below ACT_UNKNOWNCODE: a tool's reply code
+            /// is stored as BarStatus, where 200 and above read as errors.
             /// </summary>
-            NOTUSED, // 232
+            NOTUSED = 0x15,
             READ_VALUE,
             WRITE_VALUE,
             CART_CALIBRATION,
@@ -153,16 +154,16 @@ namespace TorviTra
             TOOL_STATUS,
             PacketToolLightDimming,
             PacketToolLightOff,
-            PacketToolBatteryRemoved, // 247
+            PacketToolBatteryRemoved, // 0x24
 
-            CFT_SUCCESS, // 248
+            CFT_SUCCESS, // 0x25, display only
             CMD_CFT_SUCCESS,
             KEYPRESS_SUCCESS,
             CMD_KEYPRESS_SUCCESS,
             TOOL_SUCCESS,
             CMD_TOOL_SUCCESS,
             COMP_SUCCESS,
-            CMD_COMP_SUCCESS, // 255
+            CMD_COMP_SUCCESS, // 0x2C
 
             /// <summary>
             /// The status codes by number, as the user interface shows them.
