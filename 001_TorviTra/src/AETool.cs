@@ -59,6 +59,13 @@ namespace TorviTra
         }
 
         /// <summary>
+        /// Gets the serial number, followed by the user name where there is one
+        /// </summary>
+        public override string ToString() {
+            return UserName.Length > 0 ? string.Format("{0} ({1})", SerialNumber, UserName) : SerialNumber.ToString();
+        }
+
+        /// <summary>
         /// Gets an integer describing this object
         /// </summary>
         public override int GetHashCode() {

@@ -50,7 +50,7 @@ namespace ActiveNet
             string successMessage = "";
 
             // TransferAll takes a separate path that reads many packets from a single reply.
-            if (packet.Action == PacketHeader.PacketAction.TransferAll)
+            if (packet.Action == PacketHeader.PacketAction.RequestAllData)
             {
                 return TransferAllData(packet, ref packetHandler);
             }
@@ -60,20 +60,20 @@ namespace ActiveNet
                 // against it below.
                 switch (packet.Action)
                 {
-                    case PacketHeader.PacketAction.Request:
-                        replyAction = PacketHeader.PacketAction.Status;
+                    case PacketHeader.PacketAction.SendData:
+                        replyAction = PacketHeader.PacketAction.AckData;
                         successMessage = "Request queued.";
                         break;
-                    case PacketHeader.PacketAction.CancelRequest:
-                        replyAction = PacketHeader.PacketAction.Status;
+                    case PacketHeader.PacketAction.CancelData:
+                        replyAction = PacketHeader.PacketAction.AckData;
                         successMessage = "Cancel requested.";
                         break;
-                    case PacketHeader.PacketAction.Retrieve:
-                        replyAction = PacketHeader.PacketAction.Data;
+                    case PacketHeader.PacketAction.RequestData:
+                        replyAction = PacketHeader.PacketAction.ReturnData;
                         successMessage = "Data retrieved.";
                         break;
-                    case PacketHeader.PacketAction.Delete:
-                        replyAction = PacketHeader.PacketAction.Status;
+                    case PacketHeader.PacketAction.DeleteData:
+                        replyAction = PacketHeader.PacketAction.AckData;
                         successMessage = "Data deleted.";
                         break;
                     default:
@@ -112,15 +112,15 @@ namespace ActiveNet
                             string message = "";
                             switch (packet.Error)
                             {
-                                case PacketHeader.PacketError.NotFound:
+                                case PacketHeader.PacketError.RecordNotFound:
                                     message = string.Format("Data not found on AE Interface: {0}",
                                         this.Description != "" ? this.Description : this.IP.ToString());
                                     break;
-                                case PacketHeader.PacketError.DeleteError:
+                                case PacketHeader.PacketError.ErrorDeletingRecord:
                                     message = string.Format("Error deleting data from AE Interface: {0}",
                                         this.Description != "" ? this.Description : this.IP.ToString());
                                     break;
-                                case PacketHeader.PacketError.DatabaseError:
+                                case PacketHeader.PacketError.ErrorStoringRecord:
                                     message = string.Format("Error storing data on AE Interface: {0}",
                                         this.Description != "" ? this.Description : this.IP.ToString());
                                     break;
@@ -129,14 +129,14 @@ namespace ActiveNet
                                     break;
                                 // Only an error of None marks success; every other error is shown
                                 // to the user.
-                                case PacketHeader.PacketError.None:
+                                case PacketHeader.PacketError.OK:
                                     message = successMessage;
                                     retVal = true;
                                     break;
                             }
 
                             // An error value not listed above shows an empty message box.
-                            if (packet.Error != PacketHeader.PacketError.None)
+                            if (packet.Error != PacketHeader.PacketError.OK)
                             {
                                 MessageBox.Show(message, "QUAVIRA communications",
                                     MessageBoxButtons.OK, MessageBoxIcon.Information);

@@ -243,27 +243,27 @@ namespace ActiveNet
 
                     switch ((ToolOpWriteValue.Type)writeSizeBox.SelectedIndex)
                     {
-                        case ToolOpWriteValue.Type.SByte:
+                        case ToolOpWriteValue.Type.SignedByte:
                             sbyte.Parse(writeValueBox.Text);
                             break;
 
-                        case ToolOpWriteValue.Type.Short:
+                        case ToolOpWriteValue.Type.SignedInt16:
                             short.Parse(writeValueBox.Text);
                             break;
 
-                        case ToolOpWriteValue.Type.Int:
+                        case ToolOpWriteValue.Type.SignedInt32:
                             int.Parse(writeValueBox.Text);
                             break;
 
-                        case ToolOpWriteValue.Type.Byte:
+                        case ToolOpWriteValue.Type.UnsignedByte:
                             byte.Parse(writeValueBox.Text);
                             break;
 
-                        case ToolOpWriteValue.Type.UShort:
+                        case ToolOpWriteValue.Type.UnsignedInt16:
                             ushort.Parse(writeValueBox.Text);
                             break;
 
-                        case ToolOpWriteValue.Type.UInt:
+                        case ToolOpWriteValue.Type.UnsignedInt32:
                             uint.Parse(writeValueBox.Text);
                             break;
                     }
@@ -379,19 +379,19 @@ namespace ActiveNet
                 case Tab.WriteValue:
                     check = CheckForMemoryWrite();
                     if(check)
-                        _instruction = PacketToolOp.Instructions.WriteMemory;
+                        _instruction = PacketToolOp.Instructions.WriteValue;
                     break;
 
                 case Tab.ReadValue:
                     check = CheckForMemoryRead();
                     if (check)
-                        _instruction = PacketToolOp.Instructions.ReadMemory;
+                        _instruction = PacketToolOp.Instructions.ReadValue;
                     break;
 
                 case Tab.ManualDrive:
                     check = CheckForManualDrive();
                     if (check)
-                        _instruction = PacketToolOp.Instructions.DriveMechanism;
+                        _instruction = PacketToolOp.Instructions.ManualDrive;
                     break;
 
                 case Tab.MemoryDump:

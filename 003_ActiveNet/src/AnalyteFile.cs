@@ -1,4 +1,3 @@
-using Common.DataObjects;
 using System;
 
 namespace ActiveNet

@@ -35,17 +35,17 @@ namespace ActiveNet
         {
             // An index of -1 is passed when there is no item to draw.
             if (e.Index < 0) return;
-            // Items must be ComboBoxWithTooltipItem; any other type gives null and fails on the
-            // next line.
+            // Only a ComboBoxWithTooltipItem has a tooltip; other items are shown as the box
+            // formats them.
             var stringItem = Items[e.Index] as ComboBoxWithTooltipItem;
-            string itemText = stringItem.ToString();
+            string itemText = GetItemText(Items[e.Index]);
 
             e.DrawBackground();
 
             using (var br = new SolidBrush(e.ForeColor))
                 e.Graphics.DrawString(itemText, e.Font, br, e.Bounds);
 
-            if ((e.State & DrawItemState.Selected) == DrawItemState.Selected)
+            if (stringItem != null && (e.State & DrawItemState.Selected) == DrawItemState.Selected)
                 toolTip1.Show(stringItem.Tooltip.ToString(), this, e.Bounds.Right, e.Bounds.Bottom);
 
             e.DrawFocusRectangle();

@@ -398,7 +398,7 @@ namespace ActiveNet
       return string.Format("s{0}", status);
     }
 
-    internal void ExportCSV(List<Tuple<AEInterface, HiddenData>> data)
+    internal void ExportCSV(List<System.Tuple<AEInterface, HiddenData>> data)
     {
       SaveFileDialog dlgSave = new SaveFileDialog();
       dlgSave.DefaultExt = "csv";
@@ -420,7 +420,7 @@ namespace ActiveNet
           csv.AppendLine(string.Join(delimiter, line.ToArray()));
           // Each interface contributes its own merged list, and its serial number becomes the
           // first column of every line it adds.
-          foreach (Tuple<AEInterface, HiddenData> fileInfo in data)
+          foreach (System.Tuple<AEInterface, HiddenData> fileInfo in data)
           {
             foreach (MergedData row in fileInfo.Item2.MergedList)
             {

@@ -20,6 +20,9 @@ namespace ActiveNet
         public string IP { get;  set; }
         public string Name { get; set; }
     }
+
+    public delegate void AddInterfaceDelegate(object sender, AddInterfaceEventArgs e);
+
     /// <summary>
     /// This class actually implements the scanning
     /// </summary>

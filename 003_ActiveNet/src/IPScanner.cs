@@ -51,6 +51,8 @@ namespace ActiveNet
         }
     }
 
+    internal delegate void PingEventHandler(object sender, PingEventArgs e);
+
     #endregion
 
     /// <summary>

@@ -75,7 +75,7 @@ namespace ActiveNet
                         // Only a Get that the handler answered is checked for a new transaction.
                         // The ID is read from bytes 32-35, so a shorter packet throws here and the
                         // reply already built is never written.
-                        if (txBytes != null && bytesReceived[1] == (byte)PacketHeader.PacketAction.Get)
+                        if (txBytes != null && bytesReceived[1] == (byte)PacketHeader.PacketAction.RequestData)
                         {
                             gotTransaction = HandleToolOp(bytesReceived);
                         }
@@ -84,7 +84,7 @@ namespace ActiveNet
                     case PacketHeader.PacketType.LogEvent:
                         PacketLogEventHandler logH = new PacketLogEventHandler(dataConnectionString);
                         txBytes = logH.HandlePacket(bytesReceived);
-                        if (txBytes != null && bytesReceived[1] == (byte)PacketHeader.PacketAction.Get)
+                        if (txBytes != null && bytesReceived[1] == (byte)PacketHeader.PacketAction.RequestData)
                         {
                             gotTransaction = HandleLogEvent(bytesReceived);
                         }
@@ -102,7 +102,7 @@ namespace ActiveNet
                         HandleUserAdjustmentQuery(bytesReceived, ref txBytes);
                         break;
 
-                    case PacketHeader.PacketType.NetworkAdjustment:
+                    case PacketHeader.PacketType.NetworkAdjustmentRequest:
                         HandleNetworkAdjustment(bytesReceived, ref txBytes, dataConnectionString);
                         break;
 
@@ -198,7 +198,7 @@ namespace ActiveNet
 
             //
             // Tool dump or tool calibration get -- start a new transaction
-            if (id == PacketToolOp.Instructions.ToolDump ||
+            if (id == PacketToolOp.Instructions.MemoryDump ||
                 id == PacketToolOp.Instructions.ToolCalGet)
             {
                 gotTransaction = true;
@@ -231,7 +231,7 @@ namespace ActiveNet
 
 
 
-                PacketAdjustment adj = new PacketAdjustment { Action = PacketHeader.PacketAction.Put,
+                PacketAdjustment adj = new PacketAdjustment { Action = PacketHeader.PacketAction.SendData,
                     Adjustment0 = ua.Adjustment0,
                     Adjustment1 = ua.Adjustment1,
                     QUAVIRASerialNo = (int)QUAVIRAInfo.SerialNo,
@@ -263,9 +263,9 @@ namespace ActiveNet
                 if (adjCnt > 0)
                 {
                     adj.Status = PacketHeader.PacketStatus.Error;
-                    adj.Error = PacketHeader.PacketError.Busy;
+                    adj.Error = PacketHeader.PacketError.RecordExists;
 
-                    userAck.Status = (byte)PacketHeader.PacketError.Busy;
+                    userAck.Status = (byte)PacketHeader.PacketError.RecordExists;
                 }
                 else
                 {
@@ -275,7 +275,7 @@ namespace ActiveNet
                     // The acknowledgement reports only whether WriteToDb succeeded.
                     if (adjH.WriteToDb(adj))
                     {
-                        userAck.Status = (byte)PacketHeader.PacketError.Success;
+                        userAck.Status = (byte)PacketHeader.PacketError.OK;
                     }
                     else
                     {
@@ -313,7 +313,7 @@ namespace ActiveNet
 
                 PacketAdjustment adj = new PacketAdjustment
                 {
-                    Action = PacketHeader.PacketAction.Put,
+                    Action = PacketHeader.PacketAction.SendData,
                     Adjustment0 = ua.Adjustment0,
                     Adjustment1 = ua.Adjustment1,
                     Adjustment2 = ua.Adjustment2,
@@ -344,9 +344,9 @@ namespace ActiveNet
                 if (adjCnt > 0)
                 {
                     adj.Status = PacketHeader.PacketStatus.Error;
-                    adj.Error = PacketHeader.PacketError.Busy;
+                    adj.Error = PacketHeader.PacketError.RecordExists;
 
-                    userAck.Status = (byte)PacketHeader.PacketError.Busy;
+                    userAck.Status = (byte)PacketHeader.PacketError.RecordExists;
                 }
                 else
                 {
@@ -355,7 +355,7 @@ namespace ActiveNet
                     PacketAdjustmentHandler adjH = new PacketAdjustmentHandler(dataConnectionString);
                     if (adjH.WriteToDb(adj))
                     {
-                        userAck.Status = (byte)PacketHeader.PacketError.Success;
+                        userAck.Status = (byte)PacketHeader.PacketError.OK;
                     }
                     else
                     {
@@ -433,7 +433,7 @@ namespace ActiveNet
                 // na.Adjustment is indexed from 1, so Adjustment(1) fills Adjustment0 and
                 // Adjustment(7) fills Adjustment6.
                 PacketAdjustment adj = new PacketAdjustment {
-                    Action = PacketHeader.PacketAction.Put,
+                    Action = PacketHeader.PacketAction.SendData,
                     Adjustment0 = na.Adjustment(1),
                     Adjustment1 = na.Adjustment(2),
                     Adjustment2 = na.Adjustment(3), // 3cm Signal Attenuation
@@ -466,7 +466,7 @@ namespace ActiveNet
                 if (adjCnt > 0)
                 {
                     adj.Status = PacketHeader.PacketStatus.Error;
-                    adj.Error = PacketHeader.PacketError.Busy;
+                    adj.Error = PacketHeader.PacketError.RecordExists;
 
                     networkAdjAck.ActionStatus = Status.ToolBusy;
                 }

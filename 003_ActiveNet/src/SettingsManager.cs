@@ -174,8 +174,7 @@ namespace ActiveNet
                         // The interface being edited is skipped so keeping its own IP is not
                         // reported as a duplicate.
                         if (quavira == quaviraExisting) continue;
-                        // The != operator on IPAddress compares references, not address values.
-                        if (quavira.IP != quaviraNew.IP) continue;
+                        if (!Equals(quavira.IP, quaviraNew.IP)) continue;
                         ipfound = true;
                         break;
                     }

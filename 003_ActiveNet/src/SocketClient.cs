@@ -9,6 +9,19 @@ namespace ActiveNet
     internal static class SocketClient
     {
         /// <summary>
+        /// Connects within the timeout. When it runs out the socket is left unconnected; a refused
+        /// connection throws.
+        /// </summary>
+        internal static void Connect(this Socket socket, string host, int port, TimeSpan timeout)
+        {
+            IAsyncResult result = socket.BeginConnect(host, port, null, null);
+            if (result.AsyncWaitHandle.WaitOne(timeout))
+            {
+                socket.EndConnect(result);
+            }
+        }
+
+        /// <summary>
         /// Connects to the interface using the ipAddress and port, sends and then receives
         /// data on the socket.
         /// </summary>

@@ -82,7 +82,7 @@ namespace ActiveNet
             where PTH : PacketHandler<PT>
         {
             // Every request is marked as a read from ActiveNet before being handed to the handler.
-            packet.Action = PacketHeader.PacketAction.ActionRead;
+            packet.Action = PacketHeader.PacketAction.RequestAllData;
             packet.Source = PacketHeader.PacketSource.ActiveNet;
             return _quaviraHandler.TransferAllData(packet, ref packetHandler);
         }

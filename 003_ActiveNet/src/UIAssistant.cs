@@ -1,7 +1,5 @@
 using TorviTra;
-using TorviTra.Constants;
-using ControlLib;
-using InformationLib;
+using static TorviTra.Constants;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
