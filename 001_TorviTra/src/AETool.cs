@@ -82,9 +82,9 @@ namespace TorviTra
         public static bool operator ==(AETool here, AETool other) {
             Boolean rc = true;
 
-            // First check for a null reference
+            // A null reference equals only another null reference
             if(((object)here == null) || ((object)other == null))
-                return false;
+                return (object)here == (object)other;
             if(here.ID != -1 && other.ID != -1)
                 rc &= (here.ID == other.ID);
             else
@@ -92,9 +92,6 @@ namespace TorviTra
             return rc;
         }
         public static bool operator !=(AETool here, AETool other) {
-            // First check for a null reference
-            if(((object)here == null) || ((object)other == null))
-                return false;
             return !(here == other);
         }
 

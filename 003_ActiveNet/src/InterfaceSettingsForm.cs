@@ -61,7 +61,7 @@ namespace ActiveNet
 
         private void OkButton_Click(object sender, EventArgs e)
         {
-            if (GetInterface() == null)
+            if (GetInterface() is null)
             {
                 MessageBox.Show(this, "Please enter a serial number, an IP address and a port.", "ActiveNet");
                 return;

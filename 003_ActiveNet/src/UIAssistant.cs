@@ -30,17 +30,33 @@ namespace ActiveNet
 
                 Color.Red,
                 Color.Red,
-                Color.Red
+                Color.Red,
+
+                Color.DarkGreen,
+                Color.DarkGreen,
+                Color.Red,
+                Color.Red,
+
+                Color.MidnightBlue,
+                Color.DarkGreen,
+                Color.Red,
+                Color.Red,
+                Color.Red,
+                Color.Purple,
+                Color.Red,
+                Color.SaddleBrown
             };
 
         protected static string[] _statuses =
             {
-                "Queued", "Active", "Completed", "Command not confirmed", "Failed", "Tool not found", "Cancelled", "Status not confirmed", "Existing record", "Error storing record", "No record for tool ID", "Unknown command", "Unknown version", "No such cartridge", "Check cartridge (s404)"
+                "Queued", "Active", "Completed", "Command not confirmed", "Failed", "Tool not found", "Cancelled", "Status not confirmed", "Existing record", "Error storing record", "No record for tool ID", "Unknown command", "Unknown version", "No such cartridge", "Check cartridge (s404)",
+                "Completed (client)", "Completed (server)", "Compensation failed", "Zero compensation too big",
+                "Command confirmed", "Completed", "Failed (lights dimmed)", "Failed (lights off)", "Battery removed", "No connection", "Command not confirmed", "Status not confirmed"
             };
 
         protected static string[] _sources =
             {
-                "Unset", "ActiveNet", "CNC", "User"
+                "Unset", "ActiveNet", "CNC", "User", "WebUI", "Mobile"
             };
 
         protected static object _locked = new object();
@@ -48,8 +64,7 @@ namespace ActiveNet
         internal static Color ForeColour(int i)
         {
             // Codes of 200 and above come from OpCode and are coloured by code; anything lower
-            // indexes _foreColours directly, so a negative value or one from 15 to 199 throws
-            // IndexOutOfRangeException.
+            // indexes _foreColours directly, which holds a colour for every PacketStatus.
             if (i >= 200)
             {
                 switch ((OpCode)i)
