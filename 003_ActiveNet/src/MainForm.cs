@@ -228,12 +228,13 @@ namespace ActiveNet
         }
 
         /// <summary>
-        /// A host found by the scan; an interface's host name ends in its serial number.
+        /// A host found by the scan; an interface's host name is QUAVIRA and its serial number.
         /// </summary>
         private void ScannedInterface_Add(object sender, AddInterfaceEventArgs e)
         {
             int serial;
-            int.TryParse(new string(e.Name.Split('.')[0].Reverse().TakeWhile(char.IsDigit).Reverse().ToArray()), out serial);
+            string host = e.Name.Split('.')[0];
+            int.TryParse(host.StartsWith("QUAVIRA") ? host.Substring(7) : "", out serial);
             AddInterface(new AEInterface { IP = IPAddress.Parse(e.IP), SerialNumber = serial, Description = "" });
         }
 
