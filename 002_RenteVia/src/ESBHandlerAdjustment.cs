@@ -114,7 +114,7 @@ namespace RenteVia
                 _progressRetries = 0;
 
                 //Check for a progress response packet. This will contain the connected tool's status.
-                var dataIsProgress = Data.FromPacket(dataBuffer);
+                var dataIsProgress = IsProgressAck(dataBuffer) || Data.FromPacket(dataBuffer);
                 // This base FromPacket always returns true, so the throw depends on the subclass
                 // override.
                 if (!dataIsProgress)

@@ -99,7 +99,7 @@ namespace RenteVia
                 _progressRetries = 0;
 
 
-                var dataIsProgress = Data.FromPacket(dataBuffer);
+                var dataIsProgress = IsProgressAck(dataBuffer) || Data.FromPacket(dataBuffer);
                 // This base FromPacket always returns true, so the throw depends on the subclass
                 // override.
                 if(!dataIsProgress)

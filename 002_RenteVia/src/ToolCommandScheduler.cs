@@ -267,6 +267,7 @@ namespace RenteVia
             catch (Exception ex)
             {
                 LogWrapper.Error<ToolCommandScheduler>(EventID.TRSIntervalTimerTickError, ex, ex.Message);
+                Reset();
             }
         }
 
