@@ -150,12 +150,14 @@ namespace ActiveNet
             // closeButton
             // 
             this.closeButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.closeButton.Enabled = false;
             this.closeButton.Location = new System.Drawing.Point(154, 171);
             this.closeButton.Name = "closeButton";
             this.closeButton.Size = new System.Drawing.Size(75, 23);
             this.closeButton.TabIndex = 13;
             this.closeButton.Text = "Close";
             this.closeButton.UseVisualStyleBackColor = true;
+            this.closeButton.Visible = false;
             // 
             // directionBox
             // 
@@ -224,12 +226,14 @@ namespace ActiveNet
             // sendButton
             // 
             this.sendButton.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.sendButton.Enabled = false;
             this.sendButton.Location = new System.Drawing.Point(246, 171);
             this.sendButton.Name = "sendButton";
             this.sendButton.Size = new System.Drawing.Size(75, 23);
             this.sendButton.TabIndex = 12;
             this.sendButton.Text = "Send";
             this.sendButton.UseVisualStyleBackColor = true;
+            this.sendButton.Visible = false;
             this.sendButton.Click += new System.EventHandler(this.SendButton_Click);
             // 
             // tabControl1
@@ -238,11 +242,13 @@ namespace ActiveNet
             this.tabControl1.Controls.Add(this.readTab);
             this.tabControl1.Controls.Add(this.manualTab);
             this.tabControl1.Controls.Add(this.dumpTab);
+            this.tabControl1.Enabled = false;
             this.tabControl1.Location = new System.Drawing.Point(12, 12);
             this.tabControl1.Name = "tabControl1";
             this.tabControl1.SelectedIndex = 0;
             this.tabControl1.Size = new System.Drawing.Size(309, 149);
             this.tabControl1.TabIndex = 14;
+            this.tabControl1.Visible = false;
             // 
             // writeTab
             // 

@@ -383,6 +383,22 @@ namespace ActiveNet.Tests
         }
 
         [Fact]
+        public void ToolOperationFormStaysLockedWithoutThePassword()
+        {
+            foreach (bool locked in new[] { true, false })
+            {
+                using (var form = new AdminForm(3) { Locked = locked })
+                {
+                    form.Show();
+                    Application.DoEvents();
+                    // Only the unlocked form shows its operations and can send one.
+                    Assert.Equal(!locked, form.Controls.OfType<TabControl>().Single().Visible);
+                    Assert.Equal(!locked, form.AcceptButton != null);
+                }
+            }
+        }
+
+        [Fact]
         public void RefreshFromAnInterfaceThatDoesNotAnswerThrowsAndKeepsLastUpdate()
         {
             using (new TempDatabase())
