@@ -34,7 +34,7 @@ namespace ActiveNet
             get { return TabPages.OfType<InterfaceTabPage>().Where(page => !page.IsToolTabPage); }
         }
 
-        internal InterfaceTabPage AddPage(AEInterface quavira, bool selectPage)
+        internal void AddPage(AEInterface quavira, bool selectPage)
         {
             var page = new InterfaceTabPage(quavira);
             TabPages.Add(page);
@@ -42,7 +42,6 @@ namespace ActiveNet
             {
                 SelectedTab = page;
             }
-            return page;
         }
 
         internal void RemovePage(AEInterface quavira)
