@@ -210,6 +210,7 @@ namespace ActiveNet
             // 
             // generateScriptMenuItem
             // 
+            this.generateScriptMenuItem.Enabled = false;
             this.generateScriptMenuItem.Name = "generateScriptMenuItem";
             this.generateScriptMenuItem.Text = "&Generate drive script...";
             this.generateScriptMenuItem.Click += new System.EventHandler(this.GenerateScriptMenuItem_Click);

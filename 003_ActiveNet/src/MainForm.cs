@@ -24,6 +24,11 @@ namespace ActiveNet
         /// </summary>
         private bool _refreshing;
 
+        /// <summary>
+        /// Cleared for the rest of the run once the admin password has unlocked an admin form.
+        /// </summary>
+        private bool _adminLocked = true;
+
         public MainForm()
         {
             InitializeComponent();
@@ -477,12 +482,25 @@ namespace ActiveNet
             }
             using (var form = new AdminForm(SelectedPage.QUAVIRA.Version))
             {
-                if (form.ShowDialog(this) == DialogResult.OK)
+                if (ShowAdminForm(form) == DialogResult.OK)
                 {
                     SendRequest(new PacketToolOp { ToolId = toolId, Instruction = form.Instruction, Additional = form.Additional,
                         Action = PacketHeader.PacketAction.SendData }, new PacketToolOpHandler(""));
                 }
             }
+        }
+
+        /// <summary>
+        /// Shows an admin form in the run's admin state and keeps the state it closes in: only an
+        /// unlocked state makes drive scripts.
+        /// </summary>
+        internal DialogResult ShowAdminForm(AdminForm form)
+        {
+            form.Locked = _adminLocked;
+            var result = form.ShowDialog(this);
+            _adminLocked = form.Locked;
+            generateScriptMenuItem.Enabled = !_adminLocked;
+            return result;
         }
 
         private void GenerateScriptMenuItem_Click(object sender, EventArgs e)

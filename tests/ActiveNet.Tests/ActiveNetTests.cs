@@ -399,6 +399,34 @@ namespace ActiveNet.Tests
         }
 
         [Fact]
+        public void DriveScriptGenerationWaitsUntilAnAdminFormComesBackUnlocked()
+        {
+            using (var main = new MainForm())
+            {
+                ToolStripItem generate = main.Controls.OfType<MenuStrip>().Single().Items.OfType<ToolStripMenuItem>()
+                    .SelectMany(menu => menu.DropDownItems.Cast<ToolStripItem>()).Single(item => item.Name == "generateScriptMenuItem");
+                Assert.False(generate.Enabled);
+
+                // The password stands in as Locked = false, set while the form is open.
+                using (var form = new AdminForm(3))
+                {
+                    form.Shown += (sender, e) => { form.Locked = false; form.Close(); };
+                    main.ShowAdminForm(form);
+                }
+                Assert.True(generate.Enabled);
+
+                // The next admin form opens unlocked, with its operations shown.
+                bool unlocked = false;
+                using (var form = new AdminForm(3))
+                {
+                    form.Shown += (sender, e) => { unlocked = form.AcceptButton != null; form.Close(); };
+                    main.ShowAdminForm(form);
+                }
+                Assert.True(unlocked);
+            }
+        }
+
+        [Fact]
         public void RefreshFromAnInterfaceThatDoesNotAnswerThrowsAndKeepsLastUpdate()
         {
             using (new TempDatabase())
