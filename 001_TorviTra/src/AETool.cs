@@ -69,9 +69,9 @@ namespace TorviTra
         /// Gets an integer describing this object
         /// </summary>
         public override int GetHashCode() {
-            // Hashes both ID and SerialNumber, so two tools that are equal by serial number alone
-            // but have different IDs can hash differently.
-            return string.Format("{0}_{1}", this.ID, this.SerialNumber).GetHashCode();
+            // Equal tools may differ in ID (one not yet stored) or in SerialNumber (same ID), so no
+            // value of either field can go into the hash; all tools share one.
+            return 0;
         }
 
         /// <summary>

@@ -323,10 +323,8 @@ namespace TorviTra
         [SuppressMessage("Microsoft.Security", "CA2100:Review SQL queries for security vulnerabilities")]
         public virtual SQLiteCommand GetSelectFromDateCommand(DateTime fromDate)
         {
-            // The bound value is this packet's Timestamp. The fromDate argument is not used in the
-            // query.
             SQLiteCommand selectCmd = new SQLiteCommand("SELECT DISTINCT * FROM " + GetTableName() + " WHERE Timestamp>=@Timestamp", SQLiteCommonConnection.Connection); 
-            selectCmd.Parameters.AddWithValue("@Timestamp", new DateTime(Timestamp, DateTimeKind.Utc));
+            selectCmd.Parameters.AddWithValue("@Timestamp", fromDate);
             return selectCmd;
         }
         

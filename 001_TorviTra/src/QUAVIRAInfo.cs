@@ -16,13 +16,14 @@ namespace TorviTra
 
         static QUAVIRAInfo() {
             try {
-                RegistryKey rk = Registry.LocalMachine.OpenSubKey("Ident");
-                if(rk != null) {
-                    // A missing value or a non-numeric serial throws here, and the catch then
-                    // leaves IsQUAVIRA false.
-                    SerialNo = ushort.Parse(rk.GetValue("Serial").ToString());
-                    Name = rk.GetValue("Name").ToString();
-                    IsQUAVIRA = true;
+                using(RegistryKey rk = Registry.LocalMachine.OpenSubKey("Ident")) {
+                    if(rk != null) {
+                        // A missing value or a non-numeric serial throws here, and the catch then
+                        // leaves IsQUAVIRA false.
+                        SerialNo = ushort.Parse(rk.GetValue("Serial").ToString());
+                        Name = rk.GetValue("Name").ToString();
+                        IsQUAVIRA = true;
+                    }
                 }
             } catch {
                 IsQUAVIRA = false;

@@ -9,8 +9,10 @@ namespace TorviTra
         {
             Bitmap theBitmap;
             using (MemoryStream m = new System.IO.MemoryStream(bytes))
+            using (Bitmap streamed = new Bitmap(m))
             {
-                theBitmap = new Bitmap(m);
+                // A copy, since a bitmap read from a stream needs that stream for its lifetime.
+                theBitmap = new Bitmap(streamed);
             }
             return theBitmap;
 

@@ -11,7 +11,7 @@ namespace TorviTra
                 lock (_lockObject)
                 {
                     FileInfo fi = new FileInfo("\\SD Card\\log.txt");
-                    using (StreamWriter w = fi.CreateText()) // Will overwrite existing file in this case.
+                    using (StreamWriter w = fi.AppendText())
                     {
                         w.Write(msg);
                     }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace TorviTra {
     /// <summary>
@@ -30,7 +31,7 @@ namespace TorviTra {
         }
 
         public override string ToString() {
-            return string.Format("{0},{1}", _userOpCode, _value);
+            return string.Format(CultureInfo.InvariantCulture, "{0},{1}", _userOpCode, _value);
         }
 
         /// <summary>
@@ -41,7 +42,7 @@ namespace TorviTra {
             try {
                 string[] x = s.Split(',');
                 _userOpCode = int.Parse(x[0]);
-                _value = double.Parse(x[1]);
+                _value = double.Parse(x[1], CultureInfo.InvariantCulture);
             } catch {
                 throw;
             }

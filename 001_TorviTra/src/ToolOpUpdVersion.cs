@@ -4,6 +4,7 @@ using System.Text;
 using Microsoft.Win32;
 using System.Reflection;
 using System.IO;
+using System.Globalization;
 
 namespace TorviTra
 {
@@ -32,7 +33,7 @@ namespace TorviTra
             StringBuilder sb = new StringBuilder();
             sb.Append(_version);
             sb.Append(";");
-            sb.Append(_installationDate.ToLocalTime().ToString("dd/MM/yyyy"));
+            sb.Append(_installationDate.ToLocalTime().ToString("dd/MM/yyyy", CultureInfo.InvariantCulture));
             sb.Append(";");
             sb.AppendFormat("QUAVIRA{0:d5}", QUAVIRAInfo.SerialNo);
 
@@ -45,7 +46,7 @@ namespace TorviTra
             {
                 string[] strings = s.Split(new char[] { ';' });
                 _version = new Version(strings[0]);
-                _installationDate = DateTime.Parse(strings[1]);
+                _installationDate = DateTime.ParseExact(strings[1], "dd/MM/yyyy", CultureInfo.InvariantCulture);
             }
             catch
             {
@@ -59,15 +60,19 @@ namespace TorviTra
             // Check if QUAVIRA tool - if so use Registry
             if (QUAVIRAInfo.IsQUAVIRA)
             {
-                string s = (string)Registry.LocalMachine.OpenSubKey("Ident").GetValue("InstallDate", new DateTime(2000, 1, 1).ToShortDateString());
+                string s;
+                using (RegistryKey identKey = Registry.LocalMachine.OpenSubKey("Ident"))
+                {
+                    s = (string)identKey.GetValue("InstallDate", new DateTime(2000, 1, 1).ToShortDateString());
+                }
 
                 try
                 {
-                    installDate = DateTime.Parse(s);
+                    installDate = DateTime.Parse(s, CultureInfo.CurrentCulture, DateTimeStyles.AssumeLocal);
                 }
                 catch
                 {
-                    installDate = new DateTime(2000, 1, 1);
+                    installDate = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Local);
                 }
             }
             else

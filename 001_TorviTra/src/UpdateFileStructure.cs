@@ -126,7 +126,7 @@ namespace TorviTra
 
 			sb.AppendLine("UpdateFile:");
 			sb.AppendFormat("  Version: {0}\r\n", UpdateFile.Version);
-			sb.AppendFormat("  BuildDate: {0}\r\n", UpdateFile.BuildDate.ToString("dd/MM/yy HH:mm:ss"));
+			sb.AppendFormat("  BuildDate: {0}\r\n", UpdateFile.BuildDate.ToString("dd/MM/yy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
 			sb.AppendFormat("  FileCount: {0}\r\n", Files.Count);
             sb.AppendFormat("  UpdateDuringStartupCount: {0}\r\n", UpdateDuringStartup.Count);
 			sb.AppendLine("Files:");
@@ -171,7 +171,7 @@ namespace TorviTra
 		{
             Func<string, string> GetValue = (string s) => 
             {
-                return s.Split(new char[]{':'})[1].Trim(new char[] { ' ', '\'' });                
+                return s.Split(new char[]{':'}, 2)[1].Trim(new char[] { ' ', '\'' });                
             };
 
 			try
@@ -321,7 +321,7 @@ namespace TorviTra
                 // Conditions in the update file refer to values of this key
                 // to determine program behavior
                 RegistryKey identKey = Registry.LocalMachine;
-                identKey = identKey.OpenSubKey("Ident", true);
+                identKey = identKey.OpenSubKey("Ident");
 
                 foreach(FileInfo file in files)
                 {

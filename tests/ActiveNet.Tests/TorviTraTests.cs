@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using TorviTra;
@@ -332,6 +333,123 @@ namespace ActiveNet.Tests
                 expected[22 + 2 * cartridge] = (byte)(10 * cartridge);
             }
             Assert.Equal(expected, ack.ConvertToPacket());
+        }
+
+        /// <summary>
+        /// A stored tool and an unsaved one of the same serial are one tool in a set; no tool
+        /// equals null.
+        /// </summary>
+        [Fact]
+        public void StoredAndUnsavedToolOfOneSerialAreOneToolAndNotNull()
+        {
+            var stored = new AETool { ID = 5, SerialNumber = 2001 };
+            var unsaved = new AETool { SerialNumber = 2001 };
+
+            Assert.Single(new[] { stored, unsaved }.Distinct());
+            Assert.True(stored != null);
+        }
+
+        /// <summary>
+        /// The select from a date holds the rows since that date, not since the packet's own time.
+        /// </summary>
+        [Fact]
+        public void SelectFromDateHoldsTheRowsSinceThatDate()
+        {
+            using (new TempDatabase())
+            {
+                var handler = new PacketAdjustmentHandler("");
+                for (int minute = 0; minute < 3; minute++)
+                {
+                    Assert.True(handler.WriteToDb(new PacketAdjustment { ToolId = 2001 + minute, Timestamp = Ticks + minute * TimeSpan.TicksPerMinute }));
+                }
+                var packet = new PacketAdjustment { Timestamp = Ticks + 2 * TimeSpan.TicksPerMinute };
+
+                var toolIds = new List<int>();
+                using (SQLiteCommand select = packet.GetSelectFromDateCommand(new DateTime(Ticks + TimeSpan.TicksPerMinute, DateTimeKind.Utc)))
+                using (SQLiteDataReader reader = select.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        toolIds.Add(reader.GetInt32(reader.GetOrdinal("ToolID")));
+                    }
+                }
+                Assert.Equal(new[] { 2002, 2003 }, toolIds.OrderBy(id => id));
+            }
+        }
+
+        /// <summary>
+        /// A data capture text keeps its fraction where the culture writes a decimal comma.
+        /// </summary>
+        [Fact]
+        public void DataCaptureTextKeepsItsFractionUnderADecimalComma()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                var read = new ToolOpDataCapture();
+                read.Parse(new ToolOpDataCapture { UserOpCode = 3, Value = 2.5 }.ToString());
+                Assert.Equal(2.5, read.Value);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        /// <summary>
+        /// An update version text reads back its installation date where the culture puts the
+        /// month first, and where it has another date separator.
+        /// </summary>
+        [Fact]
+        public void UpdVersionTextReadsBackItsDateInOtherCultures()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                foreach (string name in new[] { "en-US", "de-DE" })
+                {
+                    CultureInfo.CurrentCulture = new CultureInfo(name);
+                    var local = new ToolOpUpdVersion();
+                    local.GetLocalUpdVersion();
+                    local.InstallationDate = new DateTime(2024, 3, 13, 0, 0, 0, DateTimeKind.Local);
+                    var read = new ToolOpUpdVersion();
+                    read.Parse(local.ToString());
+                    Assert.Equal(local.InstallationDate, read.InstallationDate);
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        /// <summary>
+        /// An update file written where the culture has another date separator reads back its
+        /// build date, and its drive-letter paths whole.
+        /// </summary>
+        [Fact]
+        public void UpdateFileReadsBackItsBuildDateAndDriveLetterPaths()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                var written = new UpdateFileStructure();
+                written.UpdateFile.BuildDate = new DateTime(2024, 3, 13, 10, 20, 30);
+                written.Files.Add(new UpdateFileStructure.FileInfo { Filename = @"C:\Update\TorveVel.dll", Destination = @"D:\QUAVIRA\TorveVel.dll", Action = UpdateFileStructure.FileInfo.FileAction.Copy });
+                var read = new UpdateFileStructure();
+                read.ParseYAML(written.ToYAML());
+
+                Assert.Equal(written.UpdateFile.BuildDate, read.UpdateFile.BuildDate);
+                UpdateFileStructure.FileInfo file = Assert.Single(read.Files);
+                Assert.Equal(@"C:\Update\TorveVel.dll", file.Filename);
+                Assert.Equal(@"D:\QUAVIRA\TorveVel.dll", file.Destination);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }
