@@ -96,8 +96,10 @@ namespace RenteVia
 
             // Twelve random bytes are made once per handler, and every packet of the exchange
             // shares them.
-            var csp = new RNGCryptoServiceProvider();
-            csp.GetBytes(_nonce);
+            using (var csp = new RNGCryptoServiceProvider())
+            {
+                csp.GetBytes(_nonce);
+            }
             _packetData.nonce = _nonce;
         }
 

@@ -127,6 +127,7 @@ namespace RenteVia
                 case PacketToolOp.Instructions.ReadCartridgeADCs:
                 {
                     var readCartADCs = new ToolOpCartridgeADCs();
+                    readCartADCs.Parse(toolOp.Additional);
                     var rcadcs = new ToolOpDataReadCartridgeADCs();
                     // Exactly eight ADC values are copied, so both arrays must hold at least eight
                     // entries.

@@ -27,13 +27,13 @@ namespace RenteVia
         {
             try
             {
-                // Any failure is swallowed, so the record can stay pending with nothing logged or
-                // reported.
+                // A failure is logged, and the record stays as it was.
                 using (SQLiteCommand updateCommand = _packet.GetUpdateCommand())
                     SQLiteHelper.ExecuteNonQueryTransacted(updateCommand);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogWrapper.Error<Radio2AdjustmentHandler>(EventID.TRSGeneralError, ex, ex.Message);
             }
         }
 

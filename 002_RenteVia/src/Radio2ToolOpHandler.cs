@@ -117,12 +117,13 @@ namespace RenteVia
         {
             try
             {
-                // Errors are swallowed, so a failed update leaves no trace.
+                // A failed update is logged.
                 using (SQLiteCommand updateCommand = _packet.GetUpdateCommand())
                     SQLiteHelper.ExecuteNonQueryTransacted(updateCommand);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogWrapper.Error<Radio2ToolOpHandler>(EventID.TRSGeneralError, ex, ex.Message);
             }
         }
 

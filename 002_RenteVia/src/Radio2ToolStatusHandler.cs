@@ -29,17 +29,18 @@ namespace RenteVia
         {
             try
             {
-                // Any database failure is silently ignored.
+                // Any database failure is logged.
                 using (SQLiteCommand updateCommand = _packet.GetUpdateCommand())
                     SQLiteHelper.ExecuteNonQueryTransacted(updateCommand);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogWrapper.Error<Radio2ToolStatusHandler>(EventID.TRSGeneralError, ex, ex.Message);
             }
         }
 
         /// <summary>
-        /// Insert failures are also swallowed, so a duplicate or a failed insert goes unreported.
+        /// Insert failures are also logged.
         /// </summary>
         internal void InsertRecord()
         {
@@ -48,8 +49,9 @@ namespace RenteVia
                 using (SQLiteCommand insertCommand = _packet.GetInsertCommand())
                     SQLiteHelper.ExecuteNonQueryTransacted(insertCommand);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogWrapper.Error<Radio2ToolStatusHandler>(EventID.TRSGeneralError, ex, ex.Message);
             }
         }
 

@@ -11,9 +11,8 @@ namespace RenteVia
 
         public static DateTime ToDateTime(UInt16 timestamp)
         {
-            // The epoch has Kind Unspecified, so ToUniversalTime treats it as local time and
-            // shifts it by the machine's UTC offset.
-            return (new DateTime(2020, 1, 1) + TimeSpan.FromDays(timestamp)).ToUniversalTime();
+            // The epoch is UTC, so ToUniversalTime leaves the time as it is.
+            return (new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc) + TimeSpan.FromDays(timestamp)).ToUniversalTime();
         }
 
         public static UInt16 ToTimestamp(DateTime time)
@@ -32,8 +31,8 @@ namespace RenteVia
 
         public static DateTime ToDateTime(UInt32 timestamp)
         {
-            // Same local-to-UTC shift on the epoch as Timestamp2.
-            return (new DateTime(2020, 1, 1) + TimeSpan.FromMinutes(timestamp)).ToUniversalTime();
+            // The same UTC epoch as Timestamp2.
+            return (new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc) + TimeSpan.FromMinutes(timestamp)).ToUniversalTime();
         }
 
         public static UInt32 ToTimestamp(DateTime time)

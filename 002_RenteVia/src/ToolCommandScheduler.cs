@@ -49,7 +49,6 @@ namespace RenteVia
         {
             _connectionString = connectionString;
 
-            _timeoutTimer = new Timer(TimeoutTick, null, Timeout.Infinite, Timeout.Infinite);
             _pendingActionCheckTimer = new Timer(PendingActionCheckTimerTick, null, Timeout.Infinite, Timeout.Infinite);
             _intervalTimer = new Timer(IntervalTimerTick, null, Timeout.Infinite, Timeout.Infinite);
             _timeoutTimer = new Timer(TimeoutTimerTick, null, Timeout.Infinite, Timeout.Infinite);
@@ -102,30 +101,38 @@ namespace RenteVia
                 {
                     LogWrapper.Debug<ToolCommandScheduler>(EventID.TRSFullCommandRx, _incomingBuffer.Count, ExtensionsString.Join(", ", _incomingBuffer));
 
+                    // Read once, because a timer thread's Reset can clear the field meanwhile.
+                    var esbHandler = _esbHandler;
+
                     try
                     {
                         // The handler may touch the database, so the shared connection stays open
                         // only around the call.
                         SQLiteCommonConnection.Open(_connectionString);
 
-                        _esbHandler?.HandleReceivedData(_incomingBuffer.ToArray(), _intervalTimer, _timeoutTimer);
+                        esbHandler?.HandleReceivedData(_incomingBuffer.ToArray(), _intervalTimer, _timeoutTimer);
 
                         SQLiteCommonConnection.Close();
 
-                        // If no action is live, the rest of the buffer is discarded rather than
-                        // framed.
-                        if (_esbHandler == null)
+                        // If no action is live, the frame and the rest of the buffer are discarded
+                        // rather than framed.
+                        if (esbHandler == null)
                         {
+                            _incomingBuffer.Clear();
                             break;
                         }
                     }
                     catch (Exception ex)
                     {
                         LogWrapper.Error<ToolCommandScheduler>(EventID.TRSDataRxError, ex.Message);
-                        _esbHandler.ESBActivity = ESBHandler.Activity.Done;
+                        SQLiteCommonConnection.Close();
+                        if (esbHandler != null)
+                        {
+                            esbHandler.ESBActivity = ESBHandler.Activity.Done;
+                        }
                     }
 
-                    if (_esbHandler.ESBActivity == ESBHandler.Activity.Done)
+                    if (esbHandler?.ESBActivity == ESBHandler.Activity.Done)
                     {
                         // Byte 2 of the reply is compared with 4 as the tool's own done status.
                         // Only a log entry results from a mismatch.
@@ -139,7 +146,7 @@ namespace RenteVia
                     // empty.
                     _incomingBuffer.Clear();
 
-                    if (_esbHandler.ESBActivity == ESBHandler.Activity.Done)
+                    if (esbHandler?.ESBActivity == ESBHandler.Activity.Done)
                     {
                         LogWrapper.Information<ToolCommandScheduler>(EventID.TRSActionComplete);
 
@@ -277,7 +284,8 @@ namespace RenteVia
 
             try
             {
-                _timeoutTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                // Stops the timer and drops any partly received frame.
+                TimeoutTick(stateInfo);
 
                 SQLiteCommonConnection.Open(_connectionString);
                 _esbHandler.TimeoutTimerTick(_intervalTimer, _timeoutTimer);
@@ -297,6 +305,8 @@ namespace RenteVia
             catch (Exception ex)
             {
                 LogWrapper.Error<ToolCommandScheduler>(EventID.TRSTimeoutTimerTickError, ex, ex.Message);
+                SQLiteCommonConnection.Close();
+                Reset();
             }
         }
 

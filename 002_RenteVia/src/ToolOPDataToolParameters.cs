@@ -262,6 +262,7 @@ namespace RenteVia
     }
   }
 
+  [DataContract]
   public class CartridgeRecord
   {
     /// <summary>

@@ -102,6 +102,7 @@ namespace RenteVia
         #endregion  IToolOpData member functions
 
 
+        [DataContract]
         public class CartridgeRecord
         {
             [DataMember(Name = "cartridgeId")]

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Json;
+using System.Text;
 using RenteVia;
 using TorviTra;
 using Xunit;
@@ -83,6 +86,56 @@ namespace ActiveNet.Tests
             var text = new PacketToolOp { Instruction = PacketToolOp.Instructions.CartridgeIDs }.AdditionalFromArray(reply);
 
             Assert.Equal("301,302,303,304,0,0,0,0", text);
+        }
+
+        /// <summary>
+        /// JSON with the declared member names fills the cartridge records too, not only the
+        /// packet around them.
+        /// </summary>
+        [Fact]
+        public void JsonFillsCartridgeRecordsByTheirDeclaredNames()
+        {
+            var parameters = FromJson<ToolOpDataToolParameters>("{\"toolId\":2001,\"cartridgeRecords\":[{\"cartridgeId\":301,\"totalMicrons\":70000}]}");
+            var records = FromJson<ToolOpDataCartridgeRecords>("{\"adjustmentsStarted\":9,\"cartridgeRecords\":[{\"cartridgeId\":302,\"totalMicrons\":80000}]}");
+
+            Assert.Equal(2001u, parameters.ToolId);
+            Assert.Equal(301, parameters.CartridgeRecords[0].CartridgeId);
+            Assert.Equal(70000u, parameters.CartridgeRecords[0].TotalMicrons);
+            Assert.Equal(9u, records.AdjustmentsStarted);
+            Assert.Equal(302, records.CartridgeRecords[0].CartridgeId);
+            Assert.Equal(80000u, records.CartridgeRecords[0].TotalMicrons);
+        }
+
+        private static T FromJson<T>(string json)
+        {
+            using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(json)))
+            {
+                return (T)new DataContractJsonSerializer(typeof(T)).ReadObject(stream);
+            }
+        }
+
+        /// <summary>
+        /// A stamp made from a UTC time reads back as that UTC time where local time is not UTC.
+        /// </summary>
+        [Fact]
+        public void TimestampsReadBackAsTheUtcTimeTheyWereMadeFrom()
+        {
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            try
+            {
+                Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+                TimeZoneInfo.ClearCachedData();
+                var time = new DateTime(2024, 2, 29, 13, 45, 0, DateTimeKind.Utc);
+
+                Assert.Equal(TimeSpan.FromHours(9), TimeZoneInfo.Local.BaseUtcOffset);
+                Assert.Equal(time.Date, Timestamp2.ToDateTime(Timestamp2.ToTimestamp(time)));
+                Assert.Equal(time, Timestamp32.ToDateTime(Timestamp32.ToTimestamp(time)));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
     }
 }

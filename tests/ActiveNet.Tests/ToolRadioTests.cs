@@ -2,6 +2,7 @@ using System;
 using System.Data.SQLite;
 using System.IO;
 using System.Threading;
+using RenteVia;
 using ToolRadio;
 using TorviTra;
 using Xunit;
@@ -117,6 +118,54 @@ namespace ActiveNet.Tests
 
             Assert.True(WaitUntil(() => Read(check).Status == Status.RxProgressOk));
             Assert.Equal(Status.Queued, Read(unsupported).Status);
+        }
+
+        /// <summary>
+        /// The database cannot be opened at a connect timeout, its folder being away for a moment.
+        /// The scheduler drops that action and goes on polling by itself, and serves the next
+        /// request.
+        /// </summary>
+        [Fact]
+        public void TimeoutThatFailsLeavesTheSchedulerPolling()
+        {
+            var connects = new SemaphoreSlim(0);
+            _host.Scheduler.PacketForAntenna += (sender, e) => connects.Release();
+            Insert(new PacketToolOp { ToolId = _absentTool, Instruction = PacketToolOp.Instructions.ReadValue, Additional = "16,1,0" });
+            _host.Scheduler.PendingActionCheckTimerTick(null);
+            Assert.True(connects.Wait(TimeSpan.FromSeconds(5)));
+            Assert.True(WaitUntil(() => _host.LinkIdle));
+
+            Directory.Move(_folder, _folder + "-away");
+            try
+            {
+                _host.Scheduler.TimeoutTimerTick(null);
+            }
+            finally
+            {
+                Directory.Move(_folder + "-away", _folder);
+            }
+            var check = Insert(new PacketToolStatus { ToolId = _presentTool });
+
+            Assert.True(WaitUntil(() => Read(check).Status == Status.RxProgressOk));
+        }
+
+        /// <summary>
+        /// The start of a connect frame whose rest never came waits in the receive buffer. The
+        /// reply timeout drops it, so it does not prefix the answers to the next attempt.
+        /// </summary>
+        [Fact]
+        public void ReplyTimeoutDropsAFrameCutShort()
+        {
+            var connects = new SemaphoreSlim(0);
+            _host.Scheduler.PacketForAntenna += (sender, e) => connects.Release();
+            var check = Insert(new PacketToolStatus { ToolId = _presentTool });
+            _host.Scheduler.ProcessBytesFromAntenna(new byte[] { 24, 1, (byte)ESBHandler.Activity.Connect });
+            _host.Scheduler.PendingActionCheckTimerTick(null);
+            Assert.True(connects.Wait(TimeSpan.FromSeconds(5)));
+            Assert.True(WaitUntil(() => _host.LinkIdle));
+            _host.Scheduler.TimeoutTimerTick(null);
+
+            RunExchange(check, Status.RxProgressOk);
         }
 
         #region Helpers
