@@ -15,7 +15,7 @@ namespace RenteVia
 
         public ToolOpDataReadCartridgeADCs()
         {
-            Type = "Read value";            
+            Type = "Cartridge ADCs";
         }
 
         [DataMember(Name = "type")]
