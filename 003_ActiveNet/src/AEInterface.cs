@@ -114,9 +114,8 @@ namespace ActiveNet
         /// </summary>
         public override int GetHashCode()
         {
-            // The hash mixes ID, IP and serial number, so two records that are equal by ID can
-            // still hash differently when their IP or serial differs.
-            return string.Format("{0}_{1}_{2}", ID, IP, SerialNumber).GetHashCode();
+            // Equality rests on the ID alone, so the hash does too.
+            return ID.GetHashCode();
         }
 
         /// <summary>
@@ -124,8 +123,9 @@ namespace ActiveNet
         /// </summary>
         public static bool operator ==(AEInterface here, AEInterface other)
         {
-            // Both operands are dereferenced, so comparing with null throws a
-            // NullReferenceException instead of returning false.
+            // A null reference equals only another null reference
+            if (((object)here == null) || ((object)other == null))
+                return (object)here == (object)other;
             return (here.ID == other.ID);
         }
 
@@ -134,7 +134,7 @@ namespace ActiveNet
         /// </summary>
         public static bool operator !=(AEInterface here, AEInterface other)
         {
-            return !(here.ID == other.ID);
+            return !(here == other);
         }
 
         /// <summary>

@@ -139,6 +139,7 @@ namespace ActiveNet
                             throw new Exception("Base address must be between 3328 and 3975 inclusive.");
                         if (_quaviraVersion == 2)
                             throw new Exception("Base address must be between 0 and 4095 inclusive.");
+                        throw new Exception("Incorrect format of base address.");
                     }
 
                     if (_quaviraVersion == 1)
@@ -265,6 +266,10 @@ namespace ActiveNet
 
                         case ToolOpWriteValue.Type.UnsignedInt32:
                             uint.Parse(writeValueBox.Text);
+                            break;
+
+                        default:
+                            long.Parse(writeValueBox.Text);
                             break;
                     }
 
@@ -474,11 +479,11 @@ namespace ActiveNet
             string s = "";
             if(_quaviraVersion == 1 || _quaviraVersion == 2)
             {
-                s = (writeAddressBox.SelectedItem as ToolMemory.MCAddress)?.ToString();
+                s = (writeAddressBox.SelectedItem as ToolMemory.MCAddress)?.ToString() ?? "";
             }
             else if(_quaviraVersion == 3)
             {
-                s = (writeAddressBox.SelectedItem as RenteVia.ToolMemory2.MCAddress2)?.ToString();
+                s = (writeAddressBox.SelectedItem as RenteVia.ToolMemory2.MCAddress2)?.ToString() ?? "";
             }
             if (s.EndsWith("1u)"))
             {
@@ -517,11 +522,11 @@ namespace ActiveNet
             string s = "";
             if(_quaviraVersion == 1 || _quaviraVersion == 2)
             {
-                s = (readAddressBox.SelectedItem as ToolMemory.MCAddress)?.ToString();
+                s = (readAddressBox.SelectedItem as ToolMemory.MCAddress)?.ToString() ?? "";
             }
             else if(_quaviraVersion == 3)
             {
-                s = (readAddressBox.SelectedItem as RenteVia.ToolMemory2.MCAddress2)?.ToString();
+                s = (readAddressBox.SelectedItem as RenteVia.ToolMemory2.MCAddress2)?.ToString() ?? "";
             }
             if (s.EndsWith("1u)"))
             {

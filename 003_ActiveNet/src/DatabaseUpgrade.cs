@@ -248,12 +248,14 @@ namespace ActiveNet
 
                 TorviTra.SQLiteConnectionStringBuilder sb = new TorviTra.SQLiteConnectionStringBuilder();
                 sb.DataSource = backupPath;
-                SQLiteConnection copyDB = new SQLiteConnection(sb.ConnectionString);
-                copyDB.Open();
+                using (SQLiteConnection copyDB = new SQLiteConnection(sb.ConnectionString))
+                {
+                    copyDB.Open();
 
-                // -1 pages copies the whole main database in one step.
-                db.BackupDatabase(copyDB, "main", "main", -1, null, -1);
-                copyDB.Close();
+                    // -1 pages copies the whole main database in one step.
+                    db.BackupDatabase(copyDB, "main", "main", -1, null, -1);
+                    copyDB.Close();
+                }
                 if (parent.Visible)
                     MessageBox.Show(owner, "Your records and settings have been backed up to the file:\r\n\r\n"
                                     + dbfilename + "\r\n\r\nin the folder:\r\n\r\n" + dbpath

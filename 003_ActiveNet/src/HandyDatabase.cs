@@ -228,7 +228,7 @@ namespace ActiveNet
         /// <returns>Datetime value</returns>
         internal DateTime ReadCreationDate()
         {
-            FileStream fs;
+            FileStream fs = null;
             // If the date cannot be read, the default DateTime value is returned.
             DateTime dateTime = new DateTime();
             try
@@ -251,6 +251,7 @@ namespace ActiveNet
             }
             catch
             {
+                fs?.Close();
                 // The warning is shown for any failure to open or parse, not only for a missing
                 // file.
                 MessageBox.Show("The latest cartridge calibration library MUST be installed as soon as possible. Some features of ActiveNet will not be available until this is done.", "Missing cartridge library", MessageBoxButtons.OK, MessageBoxIcon.Warning);

@@ -679,7 +679,7 @@ namespace ActiveNet
       bool changesMade = false;
       int tsHashCode = -1;
       // All deletes run in one transaction. Any exception rolls back every delete in the batch and
-      // the method returns whatever changesMade held up to then.
+      // the method returns false.
       using (SQLiteTransaction transaction = SQLiteCommonConnection.Connection.BeginTransaction())
       {
         Cursor cur = Cursor.Current;
@@ -733,6 +733,7 @@ namespace ActiveNet
         catch(Exception)
         {
           transaction.Rollback();
+          changesMade = false;
           MessageBox.Show("Error deleting records, rolling back changes.", "ActiveNet");
         }
         finally

@@ -103,9 +103,13 @@ namespace ActiveNet
 							using (var cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
 							{
 								// Plaintext is never longer than its ciphertext, so this buffer is
-								// large enough; decryptedByteCount trims it.
+								// large enough; decryptedByteCount trims it. A read may return fewer
+								// bytes than asked, so reads go on until the stream ends.
 								var plainTextBytes = new byte[cipherTextBytes.Length];
-								var decryptedByteCount = cryptoStream.Read(plainTextBytes, 0, plainTextBytes.Length);
+								var decryptedByteCount = 0;
+								int read;
+								while ((read = cryptoStream.Read(plainTextBytes, decryptedByteCount, plainTextBytes.Length - decryptedByteCount)) > 0)
+									decryptedByteCount += read;
 								memoryStream.Close();
 								cryptoStream.Close();
 								return Encoding.UTF8.GetString(plainTextBytes, 0, decryptedByteCount);

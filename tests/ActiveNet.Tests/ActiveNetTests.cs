@@ -346,6 +346,21 @@ namespace ActiveNet.Tests
             }
         }
 
+        /// <summary>
+        /// Issue 16: an interface record compared with null, as a check for a missing interface does.
+        /// </summary>
+        [Fact]
+        public void InterfaceComparedWithNullEqualsOnlyNull()
+        {
+            var quavira = new AEInterface { ID = 1, SerialNumber = 3001, Description = "" };
+            AEInterface none = null;
+
+            Assert.False(quavira == null);
+            Assert.True(quavira != null);
+            Assert.True(none == null);
+            Assert.False(none != null);
+        }
+
         [Fact]
         public void DuplicateToolIdOrNameIsSilentlyNotAdded()
         {
@@ -395,6 +410,56 @@ namespace ActiveNet.Tests
                     Assert.Equal(!locked, form.Controls.OfType<TabControl>().Single().Visible);
                     Assert.Equal(!locked, form.AcceptButton != null);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Issue 16: the write or read address box left with no list entry selected, as a typed
+        /// address leaves it, keeps the size chosen before.
+        /// </summary>
+        [Fact]
+        public void UnselectedAddressInTheToolOperationFormKeepsTheChosenSize()
+        {
+            using (var form = new AdminForm(3) { Locked = false })
+            {
+                form.Show();
+                Application.DoEvents();
+                foreach (string box in new[] { "write", "read" })
+                {
+                    var address = (ComboBox)form.Controls.Find(box + "AddressBox", true).Single();
+                    var size = (ComboBox)form.Controls.Find(box + "SizeBox", true).Single();
+                    int chosen = size.SelectedIndex;
+
+                    address.SelectedIndex = -1;
+
+                    Assert.Equal(chosen, size.SelectedIndex);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Issue 16: a cartridge library whose header date does not parse is warned about and
+        /// closed, so that the file opens exclusively again.
+        /// </summary>
+        [Fact]
+        public void CartridgeLibraryWithAnUnreadableDateIsClosedAfterTheWarning()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "antests-" + Guid.NewGuid().ToString("N") + ".lib");
+            File.WriteAllText(path, "SHA256  >2024-03-01 12:00:00<");
+            try
+            {
+                using (var closer = new DialogCloser())
+                {
+                    Assert.Equal(new DateTime(), new HandyDatabase(path).ReadCreationDate());
+                    Assert.Equal(new[] { "Missing cartridge library" }, closer.Captions);
+                }
+                using (new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                {
+                }
+            }
+            finally
+            {
+                File.Delete(path);
             }
         }
 
