@@ -24,8 +24,8 @@ namespace ActiveNet
         }
 
         /// <summary>
-        /// Runs on the calling thread until Quit is set. It polls every 200 ms, so Quit is noticed
-        /// even with no connection pending.
+        /// Runs on the calling thread until Quit is set, or returns at once when the listener
+        /// cannot start. It polls every 200 ms, so Quit is noticed even with no connection pending.
         /// </summary>
         public static void CreateTraydio2Listener(string sqlitePath)
         {
@@ -41,6 +41,8 @@ namespace ActiveNet
             }
             catch (Exception)
             {
+                // Start failed, e.g. the port is taken, so no messages are served from here.
+                return;
             }
             // One reused buffer, so a message, including its 4-byte header, can be at most
             // 5,000,000 bytes.
@@ -67,6 +69,9 @@ namespace ActiveNet
                         // message.
                         long num = System.DateTime.Now.Ticks + 20000000L;
                         int num2 = 0;
+                        // A client that stops sending fails the read after two seconds, so the
+                        // deadline is reached.
+                        tcpClient.ReceiveTimeout = 2000;
                         using (NetworkStream clientStream = tcpClient.GetStream())
                         {
                             do
@@ -118,6 +123,7 @@ namespace ActiveNet
                 }
                 Application.DoEvents();
             }
+            listener.Stop();
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using TorviTra;
 using Xunit;
@@ -104,7 +105,8 @@ namespace ActiveNet.Tests
 
     /// <summary>
     /// Issues 6 and 7 against the listener: the refresh, each command through ProcessPacket as the
-    /// window sends it, and the mobile packets sent raw. Each test uses tools of its own.
+    /// window sends it, and the mobile packets sent raw; issue 16: a client that stops mid-message.
+    /// Each test uses tools of its own.
     /// </summary>
     public class LocalServerTests : IClassFixture<ListenerFixture>
     {
@@ -322,6 +324,27 @@ namespace ActiveNet.Tests
             status.ReadFromPacket(Exchange(new NetworkStatusQuery { ToolId = 3001 }.ConvertToPacket()));
             Assert.Equal(new object[] { 3001u, NetworkCommonData.Status.Success, (byte)51, (byte)40 },
                 new object[] { status.ToolId, status.ActionStatus, status.BatteryPercentage, status.CartridgeOffset(1) });
+        }
+
+        /// <summary>
+        /// A client that stops partway through a message's header is dropped at the listener's
+        /// two-second deadline, and the next client is answered.
+        /// </summary>
+        [Fact]
+        public void ClientThatStopsMidMessageIsDroppedAtTheDeadline()
+        {
+            using (var stalled = new TcpClient())
+            {
+                stalled.Connect(IPAddress.Loopback, 20183);
+                stalled.GetStream().Write(new byte[] { 0, 0 }, 0, 2);
+                stalled.ReceiveTimeout = 5000;
+                // Closed by the listener, the read ends with no data instead of timing out.
+                Assert.Equal(0, stalled.GetStream().Read(new byte[1], 0, 1));
+            }
+
+            var ack = new UserAcknowledgement();
+            ack.ReadFromPacket(Exchange(new UserAdjustmentQuery { ToolId = 3001 }.ConvertToPacket()));
+            Assert.Equal(3001, ack.ToolId);
         }
     }
 }
