@@ -213,7 +213,20 @@ namespace ActiveNet
                 string ip = ipObj.ToString();
                 Ping p = new Ping();
                 PingReply r;
-                r = p.Send(ip, 1000);
+                try
+                {
+                    r = p.Send(ip, 1000);
+                }
+                catch (Exception)
+                {
+                    // A ping that fails with an error counts as no reply, as in IPScanner.PingIP,
+                    // and the worker goes on with the next host.
+                    continue;
+                }
+                finally
+                {
+                    p.Dispose();
+                }
                 if (r.Status == IPStatus.Success)
                 {
                     string name = "";
