@@ -32,6 +32,11 @@ namespace ActiveNet
         private int _c7OffsetCol = -1;
         private int _toolIdCol = -1;
 
+        /// <summary>
+        /// The bold font of MidnightBlue rows, made on the first such cell and used for all.
+        /// </summary>
+        private Font _boldFont;
+
         public MergedList()
         {
             IsToolTab = false;
@@ -135,7 +140,9 @@ namespace ActiveNet
             // marker.
             if (e.CellStyle.ForeColor == Color.MidnightBlue)
             {
-                e.CellStyle.Font = new Font(e.CellStyle.Font, FontStyle.Bold);
+                if (_boldFont == null)
+                    _boldFont = new Font(e.CellStyle.Font, FontStyle.Bold);
+                e.CellStyle.Font = _boldFont;
             }
 
             // set up tooltips
@@ -168,6 +175,8 @@ namespace ActiveNet
                 if (cell.Value.Equals(-1) ||
                     this[e.RowIndex].Action.Length > 4 && this[e.RowIndex].Action.Substring(0, 4) == "Get ")
                     cell.ShowText = false;
+                else
+                    cell.ShowText = true;
             }
 
             // The tool column gets a tooltip only when the row's interface is not the loopback
