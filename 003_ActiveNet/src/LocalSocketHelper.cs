@@ -137,7 +137,7 @@ namespace ActiveNet
             {
                 // This is debug output only; the client gets no reply for a packet that failed
                 // before the write.
-                System.Diagnostics.Debug.Write("Transaction processing failed: {0}", ex.Message);
+                System.Diagnostics.Debug.Write(string.Format("Transaction processing failed: {0}", ex.Message));
             }
 
             return gotTransaction;
@@ -242,7 +242,7 @@ namespace ActiveNet
 
                 //
                 // Check to see if there is already an Active or Queued adjust on this tool
-                SQLiteCommand adjCmd = new System.Data.SQLite.SQLiteCommand("SELECT Count(ID) FROM Adjustment WHERE ToolID=@ToolID AND (Status=@Queued OR Status=@Active)", SQLiteCommonConnection.Connection);
+                using SQLiteCommand adjCmd = new System.Data.SQLite.SQLiteCommand("SELECT Count(ID) FROM Adjustment WHERE ToolID=@ToolID AND (Status=@Queued OR Status=@Active)", SQLiteCommonConnection.Connection);
                 adjCmd.Parameters.Add(new SQLiteParameter("@ToolID", adj.ToolId));
                 adjCmd.Parameters.Add(new SQLiteParameter("@Queued", PacketHeader.PacketStatus.Queued));
                 adjCmd.Parameters.Add(new SQLiteParameter("@Active", PacketHeader.PacketStatus.Active));
@@ -327,7 +327,7 @@ namespace ActiveNet
 
                 //
                 // Check to see if there is already an Active or Queued adjust on this tool
-                SQLiteCommand adjCmd = new System.Data.SQLite.SQLiteCommand("SELECT Count(ID) FROM Adjustment WHERE ToolID=@ToolID AND (Status=@Queued OR Status=@Active)", SQLiteCommonConnection.Connection);
+                using SQLiteCommand adjCmd = new System.Data.SQLite.SQLiteCommand("SELECT Count(ID) FROM Adjustment WHERE ToolID=@ToolID AND (Status=@Queued OR Status=@Active)", SQLiteCommonConnection.Connection);
                 adjCmd.Parameters.Add(new SQLiteParameter("@ToolID", adj.ToolId));
                 adjCmd.Parameters.Add(new SQLiteParameter("@Queued", PacketHeader.PacketStatus.Queued));
                 adjCmd.Parameters.Add(new SQLiteParameter("@Active", PacketHeader.PacketStatus.Active));
@@ -390,7 +390,7 @@ namespace ActiveNet
 
                 String sqlStr = "SELECT Status FROM Adjustment WHERE ToolId=@ToolId ORDER BY Timestamp DESC";
 
-                SQLiteCommand statusR = new SQLiteCommand(sqlStr, SQLiteCommonConnection.Connection);
+                using SQLiteCommand statusR = new SQLiteCommand(sqlStr, SQLiteCommonConnection.Connection);
                 statusR.Parameters.Add(new SQLiteParameter("@ToolId", uaq.ToolId));
 
                 short packetStatus = (short)0;
@@ -449,7 +449,7 @@ namespace ActiveNet
 
                 //
                 // Check to see if there is already an Active or Queued adjust on this tool
-                SQLiteCommand adjCmd = new System.Data.SQLite.SQLiteCommand("SELECT Count(ID) FROM Adjustment WHERE ToolID=@ToolID AND (Status=@Queued OR Status=@Active)", SQLiteCommonConnection.Connection);
+                using SQLiteCommand adjCmd = new System.Data.SQLite.SQLiteCommand("SELECT Count(ID) FROM Adjustment WHERE ToolID=@ToolID AND (Status=@Queued OR Status=@Active)", SQLiteCommonConnection.Connection);
                 adjCmd.Parameters.Add(new SQLiteParameter("@ToolID", adj.ToolId));
                 adjCmd.Parameters.Add(new SQLiteParameter("@Queued", PacketHeader.PacketStatus.Queued));
                 adjCmd.Parameters.Add(new SQLiteParameter("@Active", PacketHeader.PacketStatus.Active));
@@ -655,7 +655,7 @@ namespace ActiveNet
             }
             catch (Exception ex)
             {
-                System.Diagnostics.Debug.Write("Transaction processing failed: {0}", ex.Message);
+                System.Diagnostics.Debug.Write(string.Format("Transaction processing failed: {0}", ex.Message));
             }
 
             return gotTransaction;
