@@ -89,8 +89,7 @@ namespace ActiveNet
                         try
                         {
                             // Any send failure or null reply is rethrown as one connection error,
-                            // which the outer catch then swallows, so the method returns false
-                            // without a message.
+                            // which the outer catch shows before the method returns false.
                             returnBytes = SocketClient.SendReceive(this.IP, this.Port, Send);
                             if (null == returnBytes)
                             {
@@ -147,8 +146,9 @@ namespace ActiveNet
                             MessageBox.Show("Incorrect action '" + packet.Action + "' returned from AE Interface.", "AEInterface Handler Error");
                         }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    MessageBox.Show(ex.Message, "AEInterface Handler Error");
                 }
 
             }

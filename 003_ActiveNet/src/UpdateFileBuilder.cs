@@ -76,9 +76,9 @@ namespace ActiveNet
                 }
                 catch (Exception ex)
                 {
-                    // A failed manifest write is reported, but packaging still goes on without a
-                    // fresh Update.yaml.
+                    // A failed manifest write is reported, and no package is built without it.
                     MessageBox.Show("Error saving YAML file: " + ex.Message, "ActiveNet");
+                    return;
                 }
 
                 // Create a zip file containing all the install files + the update file
@@ -361,11 +361,11 @@ namespace ActiveNet
             }
             catch (Exception exc)
             {
-                // The exception is only shown to the user, so the caller still gets the package
-                // path even if the zip is incomplete.
+                // The exception is shown to the user and rethrown, so the caller does not take an
+                // incomplete zip for a package.
                 MessageBox.Show(string.Format("Exception during processing {0}", exc.Message));
 
-                // No need to rethrow the exception as for our purposes its handled.
+                throw;
             }
         }
 
