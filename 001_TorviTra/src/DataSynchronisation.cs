@@ -18,7 +18,7 @@ namespace TorviTra
         public static Boolean SynchroniseData(Boolean store) {
             // Delete the orphan actions first
             Tuple<Int32, Int32> orphanedActions = DeleteOrphanedActions("Adjustment", store);
-            Tuple<Int32, Int32> statusNoms = DeleteOrphanedActions("ToolStatus", store);
+            Tuple<Int32, Int32> orphanedStatuses = DeleteOrphanedActions("ToolStatus", store);
             Tuple<Int32, Int32> ops = DeleteOrphanedActions("ToolOperation", store);
 
             // Firstly find all tools referenced by actions that aren't in the tool list
@@ -28,7 +28,7 @@ namespace TorviTra
 
             // The OR is non-zero when any count is non-zero. Item1 is the number of distinct
             // orphan interface serials, so this still reports changes when store is false.
-            Boolean rc = 0 != (orphanedActions.Item1 | statusNoms.Item1 | ops.Item1 | unusedTools | newTools);
+            Boolean rc = 0 != (orphanedActions.Item1 | orphanedStatuses.Item1 | ops.Item1 | unusedTools | newTools);
             return rc;
         }
 

@@ -31,7 +31,7 @@ namespace TorviTra
             CheckTime(packetReceived);
 
             // prepare ack/nack
-            byte[] darPacket = null;
+            byte[] replyPacket = null;
 
             if (packetReceived.Action == PacketHeader.PacketAction.SendData)
             {
@@ -45,7 +45,7 @@ namespace TorviTra
                     packetReceived.Error = PacketHeader.PacketError.ErrorStoringRecord;
                 }
                 packetReceived.Action = PacketHeader.PacketAction.AckData;
-                darPacket = packetReceived.ConvertToPacket();
+                replyPacket = packetReceived.ConvertToPacket();
             }
             else if (packetReceived.Action == PacketHeader.PacketAction.RequestData)
             {
@@ -54,12 +54,12 @@ namespace TorviTra
                     packetReceived.Error = PacketHeader.PacketError.RecordNotFound;
                 }
                 packetReceived.Action = PacketHeader.PacketAction.ReturnData;
-                darPacket = packetReceived.ConvertToPacket();
+                replyPacket = packetReceived.ConvertToPacket();
             }
             else if (packetReceived.Action == PacketHeader.PacketAction.RequestAllData)
             {
                 // here we might return more than one record...
-                if (ReadAllFromDb(packetReceived, out darPacket) == false)
+                if (ReadAllFromDb(packetReceived, out replyPacket) == false)
                 {
                     packetReceived.Error = PacketHeader.PacketError.RecordNotFound;
                 }
@@ -72,7 +72,7 @@ namespace TorviTra
                     packetReceived.Error = PacketHeader.PacketError.ErrorDeletingRecord;
                 }
                 packetReceived.Action = PacketHeader.PacketAction.AckData;
-                darPacket = packetReceived.ConvertToPacket();
+                replyPacket = packetReceived.ConvertToPacket();
             }
             else if (packetReceived.Action == PacketHeader.PacketAction.CancelData)
             {
@@ -84,11 +84,11 @@ namespace TorviTra
                     packetReceived.Error = PacketHeader.PacketError.ErrorStoringRecord;
                 }
                 packetReceived.Action = PacketHeader.PacketAction.AckData;
-                darPacket = packetReceived.ConvertToPacket();
+                replyPacket = packetReceived.ConvertToPacket();
             }
-            if (darPacket != null)
+            if (replyPacket != null)
             {
-                return darPacket;
+                return replyPacket;
             }
             throw new Exception("Incorrect incoming tool op packet.");
         }
