@@ -14,7 +14,7 @@ namespace TorviTra
 
         public User5Adjustment()
         {
-            _type = 11;
+            _type = (byte)PacketHeader.PacketType.User5Adjustment;
         }
 
         public byte Type { get { return _type; } }
@@ -87,7 +87,7 @@ namespace TorviTra
 
         public UserAdjustment()
         {
-            _type = 7;
+            _type = (byte)PacketHeader.PacketType.UserAdjustment;
         }
 
         public byte Type { get { return _type; } }

@@ -16,7 +16,7 @@ namespace TorviTra
 
 		public UserAdjustmentQuery()
 		{
-			_type = 8;
+			_type = (byte)PacketHeader.PacketType.UserAdjustmentQuery;
 		}
 
 		public byte Type
