@@ -295,7 +295,7 @@ namespace TorviTra
             // Only rows still Queued (0) are cancelled, so active or completed rows keep their
             // status and the command affects zero rows.
             SQLiteCommand cancelCmd = new SQLiteCommand("UPDATE " + GetTableName() + " SET Status=@Cancelled,Timestamp=@Timestamp WHERE DataHashCode=@DataHashCode AND Status=@Queued", SQLiteCommonConnection.Connection);
-            cancelCmd.Parameters.AddWithValue("@Queued", 0);
+            cancelCmd.Parameters.AddWithValue("@Queued", (int)PacketStatus.Queued);
             cancelCmd.Parameters.AddWithValue("@Cancelled", (int)PacketStatus.Cancelled);
             cancelCmd.Parameters.AddWithValue("@DataHashCode", DataHashCode);
             cancelCmd.Parameters.AddWithValue("@Timestamp", new DateTime(Timestamp, DateTimeKind.Utc));

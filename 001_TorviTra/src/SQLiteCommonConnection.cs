@@ -44,13 +44,13 @@ namespace TorviTra
                 {
                     if (updateTimestamp)
                     {
-                        using (SQLiteCommand command = new SQLiteCommand(string.Format("UPDATE {0} SET Status={1},Timestamp=@Timestamp WHERE Status={2}", table, 6, 0), SQLiteCommonConnection.Connection))
+                        using (SQLiteCommand command = new SQLiteCommand(string.Format("UPDATE {0} SET Status={1},Timestamp=@Timestamp WHERE Status={2}", table, (int)PacketHeader.PacketStatus.Cancelled, (int)PacketHeader.PacketStatus.Queued), SQLiteCommonConnection.Connection))
                         {
                             command.Parameters.AddWithValue("@Timestamp", DateTime.UtcNow);
                             SQLiteHelper.ExecuteNonQueryTransacted(command);
                         }
 
-                        using (SQLiteCommand command = new SQLiteCommand(string.Format("UPDATE {0} SET Status={1},Timestamp=@Timestamp WHERE Status={2}", table, 7, 1), SQLiteCommonConnection.Connection))
+                        using (SQLiteCommand command = new SQLiteCommand(string.Format("UPDATE {0} SET Status={1},Timestamp=@Timestamp WHERE Status={2}", table, (int)PacketHeader.PacketStatus.NoStatusAck, (int)PacketHeader.PacketStatus.Active), SQLiteCommonConnection.Connection))
                         {
                             command.Parameters.AddWithValue("@Timestamp", DateTime.UtcNow);
                             SQLiteHelper.ExecuteNonQueryTransacted(command);
@@ -58,12 +58,12 @@ namespace TorviTra
                     }
                     else
                     {
-                        using (SQLiteCommand command = new SQLiteCommand(string.Format("UPDATE {0} SET Status={1} WHERE Status={2}", table, 6, 0), SQLiteCommonConnection.Connection))
+                        using (SQLiteCommand command = new SQLiteCommand(string.Format("UPDATE {0} SET Status={1} WHERE Status={2}", table, (int)PacketHeader.PacketStatus.Cancelled, (int)PacketHeader.PacketStatus.Queued), SQLiteCommonConnection.Connection))
                         {
                             command.ExecuteNonQuery();
                         }
 
-                        using (SQLiteCommand command = new SQLiteCommand(string.Format("UPDATE {0} SET Status={1} WHERE Status={2}", table, 7, 1), SQLiteCommonConnection.Connection))
+                        using (SQLiteCommand command = new SQLiteCommand(string.Format("UPDATE {0} SET Status={1} WHERE Status={2}", table, (int)PacketHeader.PacketStatus.NoStatusAck, (int)PacketHeader.PacketStatus.Active), SQLiteCommonConnection.Connection))
                         {
                             command.ExecuteNonQuery();
                         }
