@@ -32,7 +32,7 @@ namespace TorviTra
             // database file exists; IsQUAVIRA still stays false.
             if(!IsQUAVIRA) {
                 if(File.Exists(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Valladex\\ActiveNet"), "LocalInterface.sqlite"))) {
-                    SerialNo = 847;
+                    SerialNo = (ushort)ConstantSerialNumbers.VirtualQUAVIRA;
                 }
             }
         }
