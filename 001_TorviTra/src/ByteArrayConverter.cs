@@ -37,7 +37,7 @@ namespace TorviTra
                 int rawsize;
                 // Uses the marshalled size of the instance; the output array has exactly that
                 // length.
-                rawsize = rawsize = System.Runtime.InteropServices.Marshal.SizeOf(anything);
+                rawsize = System.Runtime.InteropServices.Marshal.SizeOf(anything);
                 IntPtr buffer = System.Runtime.InteropServices.Marshal.AllocHGlobal(rawsize);
                 System.Runtime.InteropServices.Marshal.StructureToPtr(anything, buffer, false);
                 rawdatas = new byte[rawsize];

@@ -123,15 +123,15 @@ namespace TorviTra
         {
             // Bit n is set when adjustment n is non-zero; for example, adjustments 0 and 3 set
             // give 1|8 = 9.
-            byte flags = (byte)0;
-            if (_data.adjustment0 != 0) { flags |= (byte)1; }
-            if (_data.adjustment1 != 0) { flags |= (byte)2; }
-            if (_data.adjustment2 != 0) { flags |= (byte)4; }
-            if (_data.adjustment3 != 0) { flags |= (byte)8; }
-            if (_data.adjustment4 != 0) { flags |= (byte)16; }
-            if (_data.adjustment5 != 0) { flags |= (byte)32; }
-            if (_data.adjustment6 != 0) { flags |= (byte)64; }
-            if (_data.adjustment7 != 0) { flags |= (byte)128; }
+            byte flags = 0;
+            if (_data.adjustment0 != 0) { flags |= 1; }
+            if (_data.adjustment1 != 0) { flags |= 2; }
+            if (_data.adjustment2 != 0) { flags |= 4; }
+            if (_data.adjustment3 != 0) { flags |= 8; }
+            if (_data.adjustment4 != 0) { flags |= 16; }
+            if (_data.adjustment5 != 0) { flags |= 32; }
+            if (_data.adjustment6 != 0) { flags |= 64; }
+            if (_data.adjustment7 != 0) { flags |= 128; }
             return (flags);
         }
 

@@ -432,7 +432,7 @@ namespace TorviTra
             }
             cmd.Parameters.AddWithValue("@BarStatus", _data.barStatus);
             cmd.Parameters.AddWithValue("@BatteryLevel", _data.batteryLevel);
-            cmd.Parameters.AddWithValue("@Timestamp", new DateTime((long)Timestamp, DateTimeKind.Utc));
+            cmd.Parameters.AddWithValue("@Timestamp", new DateTime(Timestamp, DateTimeKind.Utc));
             if (DataHashCode == 0)
             {
                 DataHashCode = QUAVIRASerialNo ^ ToolId ^ (int)Timestamp ^ (int)(Timestamp >> 32);
@@ -473,7 +473,7 @@ namespace TorviTra
             }
             cmd.Parameters.AddWithValue("@BarStatus", _data.barStatus);
             cmd.Parameters.AddWithValue("@BatteryLevel", _data.batteryLevel);
-            cmd.Parameters.AddWithValue("@Timestamp", new DateTime((long)Timestamp, DateTimeKind.Utc));
+            cmd.Parameters.AddWithValue("@Timestamp", new DateTime(Timestamp, DateTimeKind.Utc));
             cmd.Parameters.AddWithValue("@DataHashCode", DataHashCode);
             cmd.Parameters.AddWithValue("@AdjustmentHashCode", _data.adjustmentHashCode);
             cmd.Parameters.AddWithValue("@Status", Status);

@@ -152,7 +152,7 @@ namespace TorviTra
             cmd.Parameters.AddWithValue("@UserCode", _data.userCode);
             cmd.Parameters.AddWithValue("@Value", _data.value);
             cmd.Parameters.AddWithValue("@Status", (byte)PacketHeader.PacketStatus.Queued);
-            cmd.Parameters.AddWithValue("@Timestamp", new DateTime((long)Timestamp, DateTimeKind.Utc));
+            cmd.Parameters.AddWithValue("@Timestamp", new DateTime(Timestamp, DateTimeKind.Utc));
             return cmd;
         }
 
@@ -162,7 +162,7 @@ namespace TorviTra
             cmd.Parameters.AddWithValue("@UserCode", _data.userCode);
             cmd.Parameters.AddWithValue("@Value", _data.value);
             cmd.Parameters.AddWithValue("@Status", Status);
-            cmd.Parameters.AddWithValue("@Timestamp", new DateTime((long)Timestamp, DateTimeKind.Utc));
+            cmd.Parameters.AddWithValue("@Timestamp", new DateTime(Timestamp, DateTimeKind.Utc));
             return cmd;
         }
 
