@@ -28,8 +28,7 @@ namespace TorviTra
 
             // The OR is non-zero when any count is non-zero. Item1 is the number of distinct
             // orphan interface serials, so this still reports changes when store is false.
-            Boolean rc = 0 != (orphanedActions.Item1 | orphanedStatuses.Item1 | ops.Item1 | unusedTools | newTools);
-            return rc;
+            return 0 != (orphanedActions.Item1 | orphanedStatuses.Item1 | ops.Item1 | unusedTools | newTools);
         }
 
         /// <summary>
@@ -148,8 +147,7 @@ namespace TorviTra
                 try {
                     using (SQLiteCommand deleteSQL = new SQLiteCommand("DELETE FROM " + table + " WHERE QUAVIRASerialNo=@QUAVIRASerialNo", SQLiteCommonConnection.Connection)) {
                         deleteSQL.Parameters.AddWithValue("@QUAVIRASerialNo", serialNo);
-                        int rc = deleteSQL.ExecuteNonQuery();
-                        deletedCount += rc;
+                        deletedCount += deleteSQL.ExecuteNonQuery();
                     }
                 } catch (Exception) {
                     throw;
@@ -164,8 +162,7 @@ namespace TorviTra
             List<int> list = new List<int>();
             while (rdr.Read()) {
                 // GetInt32 requires integer column values; a NULL ToolId or serial throws.
-                int result = rdr.GetInt32(0);
-                list.Add(result);
+                list.Add(rdr.GetInt32(0));
             }
             return list;
         }
