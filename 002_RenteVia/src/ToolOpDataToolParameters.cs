@@ -200,29 +200,29 @@ namespace RenteVia
       // The input must follow the layout ToArray writes, field for field in the same order.
       MemoryStream myMemoryStream = new MemoryStream(array);
 
-      using (EndianBinaryReader myMemoryStreamWriter = new EndianBinaryReader(new BigEndianBitConverter(), myMemoryStream))
+      using (EndianBinaryReader myMemoryStreamReader = new EndianBinaryReader(new BigEndianBitConverter(), myMemoryStream))
       {
-        ToolId = myMemoryStreamWriter.ReadUInt32();
-        NumCartridges = myMemoryStreamWriter.ReadByte();
-        WarmupSeconds = myMemoryStreamWriter.ReadByte();
-        ProgressUpdateFreqHz = myMemoryStreamWriter.ReadByte();
-        ProgressRxTimeoutSecs = myMemoryStreamWriter.ReadByte();
-        PollingIntervalSecs = myMemoryStreamWriter.ReadByte();
-        LedFlashIntervalAsleepSecs = myMemoryStreamWriter.ReadByte();
-        BatteryMinOnPc = myMemoryStreamWriter.ReadByte();
-        BatteryMinActivePc = myMemoryStreamWriter.ReadByte();
-        CurrentMaxDurationSecs = myMemoryStreamWriter.ReadByte();
-        NegAdjustMicronsOvershoot = myMemoryStreamWriter.ReadByte();
-        RFChannel = myMemoryStreamWriter.ReadByte();
-        HardwareVersion = myMemoryStreamWriter.ReadUInt16();
-        SoftwareVersion = myMemoryStreamWriter.ReadUInt16();
+        ToolId = myMemoryStreamReader.ReadUInt32();
+        NumCartridges = myMemoryStreamReader.ReadByte();
+        WarmupSeconds = myMemoryStreamReader.ReadByte();
+        ProgressUpdateFreqHz = myMemoryStreamReader.ReadByte();
+        ProgressRxTimeoutSecs = myMemoryStreamReader.ReadByte();
+        PollingIntervalSecs = myMemoryStreamReader.ReadByte();
+        LedFlashIntervalAsleepSecs = myMemoryStreamReader.ReadByte();
+        BatteryMinOnPc = myMemoryStreamReader.ReadByte();
+        BatteryMinActivePc = myMemoryStreamReader.ReadByte();
+        CurrentMaxDurationSecs = myMemoryStreamReader.ReadByte();
+        NegAdjustMicronsOvershoot = myMemoryStreamReader.ReadByte();
+        RFChannel = myMemoryStreamReader.ReadByte();
+        HardwareVersion = myMemoryStreamReader.ReadUInt16();
+        SoftwareVersion = myMemoryStreamReader.ReadUInt16();
         // Skips the reserved byte to stay aligned with the writer.
-        myMemoryStreamWriter.ReadByte(); //read the unused byte
-        AdjustmentsStarted = myMemoryStreamWriter.ReadUInt32();
+        myMemoryStreamReader.ReadByte(); //read the unused byte
+        AdjustmentsStarted = myMemoryStreamReader.ReadUInt32();
 
         // The record count comes from its own byte after AdjustmentsStarted. It is independent of
         // NumCartridges read above.
-        byte numCartridges = myMemoryStreamWriter.ReadByte();
+        byte numCartridges = myMemoryStreamReader.ReadByte();
         CartridgeRecords = new CartridgeRecord[numCartridges];
         for (int i = 0; i < numCartridges; i++)
         {
@@ -230,13 +230,13 @@ namespace RenteVia
           // ToArray writes each record.
           CartridgeRecord record = new CartridgeRecord
           {
-            CartridgeId = myMemoryStreamWriter.ReadUInt16(),
-            MaxCurrent = myMemoryStreamWriter.ReadByte(),
-            Order = myMemoryStreamWriter.ReadByte(),
-            NumAdjustmentsComplete = myMemoryStreamWriter.ReadUInt16(),
-            TotalMicrons = myMemoryStreamWriter.ReadUInt32(),
-            DateFirstInstalled = myMemoryStreamWriter.ReadUInt16(),
-            DateLastAdjusted = myMemoryStreamWriter.ReadUInt16()
+            CartridgeId = myMemoryStreamReader.ReadUInt16(),
+            MaxCurrent = myMemoryStreamReader.ReadByte(),
+            Order = myMemoryStreamReader.ReadByte(),
+            NumAdjustmentsComplete = myMemoryStreamReader.ReadUInt16(),
+            TotalMicrons = myMemoryStreamReader.ReadUInt32(),
+            DateFirstInstalled = myMemoryStreamReader.ReadUInt16(),
+            DateLastAdjusted = myMemoryStreamReader.ReadUInt16()
           };
           CartridgeRecords[i] = record;
         }

@@ -91,13 +91,13 @@ namespace RenteVia
     {
       MemoryStream myMemoryStream = new MemoryStream(array);
 
-      using (EndianBinaryReader myMemoryStreamWriter = new EndianBinaryReader(new BigEndianBitConverter(), myMemoryStream))
+      using (EndianBinaryReader myMemoryStreamReader = new EndianBinaryReader(new BigEndianBitConverter(), myMemoryStream))
       {
-        Address = myMemoryStreamWriter.ReadUInt16();
+        Address = myMemoryStreamReader.ReadUInt16();
         // The byte is cast without a range check, so numbers outside 0–5 are kept as unnamed enum
         // values.
-        ValueType = (Types)myMemoryStreamWriter.ReadByte();
-        Value = myMemoryStreamWriter.ReadInt32();
+        ValueType = (Types)myMemoryStreamReader.ReadByte();
+        Value = myMemoryStreamReader.ReadInt32();
       }
     }
 
