@@ -170,8 +170,8 @@ namespace RenteVia
 
         internal override void TimeoutTimerTick(Timer intervalTimer, Timer timeoutTimer)
         {
-            var ah = ((ESBPacketToolOp)Data).ToolOp;
-            var packet = ah.PacketToolOp();
+            var handler = ((ESBPacketToolOp)Data).ToolOp;
+            var packet = handler.PacketToolOp();
             packet.Timestamp = DateTime.UtcNow.Ticks;
 
             if (ESBActivity == Activity.Startup)
@@ -192,7 +192,7 @@ namespace RenteVia
                     packet.Status = TorviTra.PacketHeader.PacketStatus.RxNoConnection;
                 }
 
-                ah.UpdateRecord();
+                handler.UpdateRecord();
             }
             else if (ESBActivity == Activity.Command)
             {
@@ -205,7 +205,7 @@ namespace RenteVia
                     packet.Status = TorviTra.PacketHeader.PacketStatus.RxNoCmdResponse;
                 }
                 SetTimers(intervalTimer, timeoutTimer);
-                ah.UpdateRecord();
+                handler.UpdateRecord();
             }
             else if (ESBActivity == Activity.Progress)
             {
@@ -216,7 +216,7 @@ namespace RenteVia
                     packet.Status = TorviTra.PacketHeader.PacketStatus.RxNoProgressResponse;
                 }
                 SetTimers(intervalTimer, timeoutTimer);
-                ah.UpdateRecord();
+                handler.UpdateRecord();
             }
             else if (ESBActivity == Activity.Done)
             {

@@ -167,8 +167,8 @@ namespace RenteVia
 
         internal override void TimeoutTimerTick(Timer intervalTimer, Timer timeoutTimer)
         {
-            var ah = ((ESBPacketToolStatus)Data).ToolStatus;
-            var packet = ah.PacketToolStatus();
+            var handler = ((ESBPacketToolStatus)Data).ToolStatus;
+            var packet = handler.PacketToolStatus();
             packet.Timestamp = DateTime.UtcNow.Ticks;
 
             if (ESBActivity == Activity.Startup)
@@ -189,7 +189,7 @@ namespace RenteVia
                     packet.Status = TorviTra.PacketHeader.PacketStatus.RxNoConnection;
                 }
 
-                ah.UpdateRecord();
+                handler.UpdateRecord();
             }
             else if (ESBActivity == Activity.Command)
             {
@@ -202,7 +202,7 @@ namespace RenteVia
                     packet.Status = TorviTra.PacketHeader.PacketStatus.RxNoCmdResponse;
                 }
                 SetTimers(intervalTimer, timeoutTimer);
-                ah.UpdateRecord();
+                handler.UpdateRecord();
             }
             else if (ESBActivity == Activity.Progress)
             {
@@ -213,7 +213,7 @@ namespace RenteVia
                     packet.Status = TorviTra.PacketHeader.PacketStatus.RxNoProgressResponse;
                 }
                 SetTimers(intervalTimer, timeoutTimer);
-                ah.UpdateRecord();
+                handler.UpdateRecord();
             }
             else if (ESBActivity == Activity.Done)
             {

@@ -137,7 +137,7 @@ namespace RenteVia
                             reader.ReadUInt16();
                             reader.ReadByte();
                             var offset = reader.ReadByte();
-                            var status0 = (Constants.UnitStatus)reader.ReadByte();
+                            var unitStatus = (Constants.UnitStatus)reader.ReadByte();
                             reader.ReadByte();
                             reader.ReadUInt32();
                             reader.ReadUInt16();
@@ -145,7 +145,7 @@ namespace RenteVia
                             reader.ReadUInt16();
 
                             ToolStatus.PacketToolStatus().SetUnitOffset(u, offset);
-                            ToolStatus.PacketToolStatus().SetUnitStatus(u, (short)status0);
+                            ToolStatus.PacketToolStatus().SetUnitStatus(u, (short)unitStatus);
                         }
                     }
                 }
