@@ -82,7 +82,7 @@ namespace RenteVia
         /// </summary>
         public byte RfChannel { get; set; } = 4;
 
-        private readonly byte[] _nonce = new byte[12];
+        private readonly byte[] _nonce = new byte[ESBHeader.StandardConnectionDataLength];
 
         /// <summary>
         /// Starts in Startup with session and message ids at 0. The first send increments MessageId

@@ -46,7 +46,7 @@ namespace RenteVia
                 {
                     // Connect body is 12 bytes: the nonce. Its leading byte 1 sits inside the
                     // standard packet header length.
-                    writer.Write((byte)(ESBHeaderLength + StandardPacketHeaderLength + 12));
+                    writer.Write((byte)(ESBHeaderLength + StandardPacketHeaderLength + StandardConnectionDataLength));
                 }
                 else if(packetData.activity == ESBHandler.Activity.Command)
                 {
@@ -77,7 +77,7 @@ namespace RenteVia
 
                     // Exactly 12 nonce bytes are sent, so packetData.nonce must hold at least 12
                     // entries or this throws.
-                    for(var i = 0; i < 12; i++)
+                    for(var i = 0; i < StandardConnectionDataLength; i++)
                     {
                         writer.Write(packetData.nonce[i]);
                     }

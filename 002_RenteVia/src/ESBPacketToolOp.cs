@@ -40,7 +40,7 @@ namespace RenteVia
             {
                 if (packetData.activity == ESBHandler.Activity.Connect)
                 {
-                    writer.Write((byte)(ESBHeaderLength + StandardPacketHeaderLength + 12));
+                    writer.Write((byte)(ESBHeaderLength + StandardPacketHeaderLength + StandardConnectionDataLength));
                 }
                 else if (packetData.activity == ESBHandler.Activity.Command)
                 {
@@ -67,7 +67,7 @@ namespace RenteVia
                 {
                     writer.Write((byte)1);
 
-                    for (int i = 0; i < 12; i++)
+                    for (int i = 0; i < StandardConnectionDataLength; i++)
                     {
                         writer.Write(packetData.nonce[i]);
                     }
