@@ -84,7 +84,7 @@ namespace RenteVia
                 }
                 else if (packetData.activity == ESBHandler.Activity.Command)
                 {
-                    writer.Write((byte)3);
+                    writer.Write((byte)Constants.OpCode.ACT_ADJUST);
                     // Bit n of flags is set when adjustment n is nonzero. For adjustments {0, 5,
                     // 0, -2}, flags is 0b1010 = 10. A byte holds only eight flags, so bits for a
                     // ninth or later adjustment are lost in the byte cast.

@@ -136,7 +136,7 @@ namespace RenteVia
                     {
                         // Byte 2 of the reply is compared with 4 as the tool's own done status.
                         // Only a log entry results from a mismatch.
-                        if (_incomingBuffer.Count > 2 && _incomingBuffer[2] != 4)
+                        if (_incomingBuffer.Count > (int)ESBHeader.ESBHeaderLocations.ESBActivity && _incomingBuffer[(int)ESBHeader.ESBHeaderLocations.ESBActivity] != (byte)ESBHandler.Activity.Done)
                         {
                             LogWrapper.Error<ToolCommandScheduler>(EventID.TRSDataRxError, "Activity==done but incoming status!=done");
                         }
