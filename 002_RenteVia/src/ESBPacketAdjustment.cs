@@ -136,8 +136,7 @@ namespace RenteVia
                 // the adjustment state are left unchanged, yet true is still returned.
                 if (IncomingESBPacketVersion == 1)
                 {
-                    var index = ESBHeaderLength;
-                    var stream = new MemoryStream(packetIn.Slice(index, packetIn.Length));
+                    var stream = new MemoryStream(packetIn.Slice(ESBHeaderLength, packetIn.Length));
 
                     using(var reader = new EndianBinaryReader(new BigEndianBitConverter(), stream))
                     {

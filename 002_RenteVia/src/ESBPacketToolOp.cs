@@ -102,8 +102,7 @@ namespace RenteVia
 
                 if (IncomingESBPacketVersion == 1)
                 {
-                    var index = ESBHeaderLength;
-                    var stream = new MemoryStream(packetIn.Slice(index, packetIn.Length));
+                    var stream = new MemoryStream(packetIn.Slice(ESBHeaderLength, packetIn.Length));
 
                     using (var reader = new EndianBinaryReader(new BigEndianBitConverter(), stream))
                     {
@@ -126,8 +125,7 @@ namespace RenteVia
 
                         // Returns an empty string for instructions whose replies carry no data.
                         // Unknown instructions throw, and the outer catch turns that into false.
-                        var result = ToolOp.Data.AdditionalFromArray(additionals.ToArray());
-                        ToolOp.PacketToolOp().Additional = result;
+                        ToolOp.PacketToolOp().Additional = ToolOp.Data.AdditionalFromArray(additionals.ToArray());
                     }
                 }
             }

@@ -94,8 +94,7 @@ namespace RenteVia
             
                 if(IncomingESBPacketVersion == 1)
                 {
-                    var index = ESBHeaderLength;
-                    remainder = packetIn.Slice(index, packetIn.Length);
+                    remainder = packetIn.Slice(ESBHeaderLength, packetIn.Length);
                     // A reply with nothing after the ESB header cannot carry a status, so it is
                     // rejected.
                     if(remainder.Length == 0)

@@ -159,14 +159,12 @@ namespace RenteVia
                         // applies.
                         if (NextActionIsForCurrentTool() == true)
                         {
-                            int period = _sameToolPendingActionCheckPeriod;
-                            _pendingActionCheckTimer.Change(period, period);
+                            _pendingActionCheckTimer.Change(_sameToolPendingActionCheckPeriod, _sameToolPendingActionCheckPeriod);
                             LogWrapper.Verbose<ToolCommandScheduler>(EventID.TRSPendingActionTimerToSameToolPolling);
                         }
                         else
                         {
-                            int period = _pendingActionCheckPeriod;
-                            _pendingActionCheckTimer.Change(period, period);
+                            _pendingActionCheckTimer.Change(_pendingActionCheckPeriod, _pendingActionCheckPeriod);
                             LogWrapper.Verbose<ToolCommandScheduler>(EventID.TRSPendingActionTimerToPolling);
                         }
                     }

@@ -135,8 +135,7 @@ namespace RenteVia
                     throw new System.IO.InvalidDataException(string.Format("Not enough values ({0}) in calibration data string", values.Length));
                 }
                 Values = new ushort[numAdcValues];
-                var count = numAdcValues;
-                for (ushort j = 0; j < count; j++)
+                for (ushort j = 0; j < numAdcValues; j++)
                 {
                     Values[j] = ushort.Parse(values[3 + j]);
                 }
