@@ -209,7 +209,7 @@ namespace RenteVia
                     readValue.Address = rva.Address;
                     readValue.DataType = (ToolOpReadValue.Type)rva.DataType;
                     // The value is widened to long, so the text form holds any int without loss.
-                    readValue.Value = (long)rva.Value;
+                    readValue.Value = rva.Value;
                     result = readValue.ToString();
                 }
                 break;
