@@ -46,7 +46,7 @@ namespace RenteVia
         protected const int _maxConnectRetries = 3;
         /// <summary>
         /// The subclasses check _maxCommandRetries for both the Command and Progress phases, so
-        /// _maxProgressRetries has no effect on the code shown.
+        /// _maxProgressRetries has no effect.
         /// </summary>
         protected const int _maxCommandRetries = 3;
         protected const int _maxProgressRetries = 3;
@@ -72,7 +72,7 @@ namespace RenteVia
         internal abstract void HandleReceivedData(byte[] dataBuffer, Timer intervalTimer, Timer timeoutTimer);
 
         /// <summary>
-        /// Writes the current packet state to the database. The shown subclasses always update and
+        /// Writes the current packet state to the database. The subclasses always update and
         /// never insert.
         /// </summary>
         internal abstract RecordAction InsertOrUpdateRecord();

@@ -155,7 +155,7 @@ namespace RenteVia
                         _intervalTimer.Change(Timeout.Infinite, Timeout.Infinite);
                         _timeoutTimer.Change(Timeout.Infinite, Timeout.Infinite);
 
-                        // The shown check returns true, so the same-tool period of 8000 ms
+                        // The check always returns true, so the same-tool period of 8000 ms
                         // applies.
                         if (NextActionIsForCurrentTool() == true)
                         {
