@@ -46,7 +46,7 @@ namespace RenteVia
                 {
                     // Connect body is 12 bytes: the nonce. Its leading byte 1 sits inside the
                     // standard packet header length.
-                    writer.Write((byte)(ESBHeaderLength + StandardPacketHeaderLength + 12));
+                    writer.Write((byte)(ESBHeaderLength + StandardPacketHeaderLength + StandardConnectionDataLength));
                 }
                 else if(packetData.activity == ESBHandler.Activity.Command)
                 {
@@ -77,14 +77,14 @@ namespace RenteVia
 
                     // Exactly 12 nonce bytes are sent, so packetData.nonce must hold at least 12
                     // entries or this throws.
-                    for(var i = 0; i < 12; i++)
+                    for(var i = 0; i < StandardConnectionDataLength; i++)
                     {
                         writer.Write(packetData.nonce[i]);
                     }
                 }
                 else if (packetData.activity == ESBHandler.Activity.Command)
                 {
-                    writer.Write((byte)3);
+                    writer.Write((byte)Constants.OpCode.ACT_ADJUST);
                     // Bit n of flags is set when adjustment n is nonzero. For adjustments {0, 5,
                     // 0, -2}, flags is 0b1010 = 10. A byte holds only eight flags, so bits for a
                     // ninth or later adjustment are lost in the byte cast.
@@ -136,8 +136,7 @@ namespace RenteVia
                 // the adjustment state are left unchanged, yet true is still returned.
                 if (IncomingESBPacketVersion == 1)
                 {
-                    var index = ESBHeaderLength;
-                    var stream = new MemoryStream(packetIn.Slice(index, packetIn.Length));
+                    var stream = new MemoryStream(packetIn.Slice(ESBHeaderLength, packetIn.Length));
 
                     using(var reader = new EndianBinaryReader(new BigEndianBitConverter(), stream))
                     {

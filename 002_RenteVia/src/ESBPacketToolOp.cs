@@ -40,7 +40,7 @@ namespace RenteVia
             {
                 if (packetData.activity == ESBHandler.Activity.Connect)
                 {
-                    writer.Write((byte)(ESBHeaderLength + StandardPacketHeaderLength + 12));
+                    writer.Write((byte)(ESBHeaderLength + StandardPacketHeaderLength + StandardConnectionDataLength));
                 }
                 else if (packetData.activity == ESBHandler.Activity.Command)
                 {
@@ -67,7 +67,7 @@ namespace RenteVia
                 {
                     writer.Write((byte)1);
 
-                    for (int i = 0; i < 12; i++)
+                    for (int i = 0; i < StandardConnectionDataLength; i++)
                     {
                         writer.Write(packetData.nonce[i]);
                     }
@@ -102,8 +102,7 @@ namespace RenteVia
 
                 if (IncomingESBPacketVersion == 1)
                 {
-                    var index = ESBHeaderLength;
-                    var stream = new MemoryStream(packetIn.Slice(index, packetIn.Length));
+                    var stream = new MemoryStream(packetIn.Slice(ESBHeaderLength, packetIn.Length));
 
                     using (var reader = new EndianBinaryReader(new BigEndianBitConverter(), stream))
                     {
@@ -126,8 +125,7 @@ namespace RenteVia
 
                         // Returns an empty string for instructions whose replies carry no data.
                         // Unknown instructions throw, and the outer catch turns that into false.
-                        var result = ToolOp.Data.AdditionalFromArray(additionals.ToArray());
-                        ToolOp.PacketToolOp().Additional = result;
+                        ToolOp.PacketToolOp().Additional = ToolOp.Data.AdditionalFromArray(additionals.ToArray());
                     }
                 }
             }

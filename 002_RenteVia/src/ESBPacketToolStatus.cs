@@ -38,7 +38,7 @@ namespace RenteVia
             {
                 if (packetData.activity == ESBHandler.Activity.Connect)
                 {
-                    writer.Write((byte)(ESBHeaderLength + StandardPacketHeaderLength + 12));
+                    writer.Write((byte)(ESBHeaderLength + StandardPacketHeaderLength + StandardConnectionDataLength));
                 }
                 else if (packetData.activity == ESBHandler.Activity.Command)
                 {
@@ -62,7 +62,7 @@ namespace RenteVia
                 {
                     writer.Write((byte)1);
 
-                    for (var i = 0; i < 12; i++)
+                    for (var i = 0; i < StandardConnectionDataLength; i++)
                     {
                         writer.Write(packetData.nonce[i]);
                     }
@@ -94,8 +94,7 @@ namespace RenteVia
             
                 if(IncomingESBPacketVersion == 1)
                 {
-                    var index = ESBHeaderLength;
-                    remainder = packetIn.Slice(index, packetIn.Length);
+                    remainder = packetIn.Slice(ESBHeaderLength, packetIn.Length);
                     // A reply with nothing after the ESB header cannot carry a status, so it is
                     // rejected.
                     if(remainder.Length == 0)
@@ -137,7 +136,7 @@ namespace RenteVia
                             reader.ReadUInt16();
                             reader.ReadByte();
                             var offset = reader.ReadByte();
-                            var status0 = (Constants.UnitStatus)reader.ReadByte();
+                            var unitStatus = (Constants.UnitStatus)reader.ReadByte();
                             reader.ReadByte();
                             reader.ReadUInt32();
                             reader.ReadUInt16();
@@ -145,7 +144,7 @@ namespace RenteVia
                             reader.ReadUInt16();
 
                             ToolStatus.PacketToolStatus().SetUnitOffset(u, offset);
-                            ToolStatus.PacketToolStatus().SetUnitStatus(u, (short)status0);
+                            ToolStatus.PacketToolStatus().SetUnitStatus(u, (short)unitStatus);
                         }
                     }
                 }

@@ -136,7 +136,7 @@ namespace RenteVia
                     {
                         // Byte 2 of the reply is compared with 4 as the tool's own done status.
                         // Only a log entry results from a mismatch.
-                        if (_incomingBuffer.Count > 2 && _incomingBuffer[2] != 4)
+                        if (_incomingBuffer.Count > (int)ESBHeader.ESBHeaderLocations.ESBActivity && _incomingBuffer[(int)ESBHeader.ESBHeaderLocations.ESBActivity] != (byte)ESBHandler.Activity.Done)
                         {
                             LogWrapper.Error<ToolCommandScheduler>(EventID.TRSDataRxError, "Activity==done but incoming status!=done");
                         }
@@ -155,18 +155,16 @@ namespace RenteVia
                         _intervalTimer.Change(Timeout.Infinite, Timeout.Infinite);
                         _timeoutTimer.Change(Timeout.Infinite, Timeout.Infinite);
 
-                        // The shown check returns true, so the same-tool period of 8000 ms
+                        // The check always returns true, so the same-tool period of 8000 ms
                         // applies.
                         if (NextActionIsForCurrentTool() == true)
                         {
-                            int period = _sameToolPendingActionCheckPeriod;
-                            _pendingActionCheckTimer.Change(period, period);
+                            _pendingActionCheckTimer.Change(_sameToolPendingActionCheckPeriod, _sameToolPendingActionCheckPeriod);
                             LogWrapper.Verbose<ToolCommandScheduler>(EventID.TRSPendingActionTimerToSameToolPolling);
                         }
                         else
                         {
-                            int period = _pendingActionCheckPeriod;
-                            _pendingActionCheckTimer.Change(period, period);
+                            _pendingActionCheckTimer.Change(_pendingActionCheckPeriod, _pendingActionCheckPeriod);
                             LogWrapper.Verbose<ToolCommandScheduler>(EventID.TRSPendingActionTimerToPolling);
                         }
                     }
