@@ -59,7 +59,7 @@ namespace ActiveNet
             {
                 // Serial number 847 is treated as a version 3 board even though it falls in the
                 // version 1 range.
-                if (this.SerialNumber == 847)
+                if (this.SerialNumber == (int)ConstantSerialNumbers.VirtualQUAVIRA)
                     return 3;
 
                 // Serial ranges map to board versions: below 2000 is 1, 2000 to 2999 is 2, 3000

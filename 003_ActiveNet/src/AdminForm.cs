@@ -71,9 +71,9 @@ namespace ActiveNet
         {
             if (!_locked) UnlockForm();
 
-            var managePocketBox = (ComboBox)tabControl1.TabPages[2].Controls["pocketBox"];
-            var manageDirectionBox = (ComboBox)tabControl1.TabPages[2].Controls["directionBox"];
-            var durationBox = (TextBox)tabControl1.TabPages[2].Controls["durationBox"];
+            var managePocketBox = (ComboBox)tabControl1.TabPages[(int)Tab.ManualDrive].Controls["pocketBox"];
+            var manageDirectionBox = (ComboBox)tabControl1.TabPages[(int)Tab.ManualDrive].Controls["directionBox"];
+            var durationBox = (TextBox)tabControl1.TabPages[(int)Tab.ManualDrive].Controls["durationBox"];
 
             managePocketBox.SelectedIndex = 0;
             manageDirectionBox.SelectedIndex = 0;

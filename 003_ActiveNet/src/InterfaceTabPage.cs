@@ -110,7 +110,7 @@ namespace ActiveNet
         {
             // Tool tabs are skipped because they have no QUAVIRA. When the tab text is the
             // description, the tooltip adds the serial, e.g. "QUAVIRA00042 : " followed by the IP.
-            if (!IsToolTabPage && QUAVIRA.SerialNumber != 847)
+            if (!IsToolTabPage && QUAVIRA.SerialNumber != (int)ConstantSerialNumbers.VirtualQUAVIRA)
             {
                 ToolTipText = QUAVIRA.IP.ToString();
                 if (QUAVIRA.Description.Length > 0)

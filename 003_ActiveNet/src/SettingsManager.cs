@@ -149,7 +149,7 @@ namespace ActiveNet
             var result = false;
             // This serial number is treated as the virtual interface, whose settings cannot be
             // edited.
-            if (quaviraExisting.SerialNumber == 847)
+            if (quaviraExisting.SerialNumber == (int)ConstantSerialNumbers.VirtualQUAVIRA)
             {
                 MessageBox.Show(owner, Resources.CantEditVirtualQUAVIRASettings, Resources.MsgBoxTitle);
                 return false; // can't edit these settings
