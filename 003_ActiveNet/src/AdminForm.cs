@@ -350,7 +350,7 @@ namespace ActiveNet
                 ushort.TryParse(readAddressBox.Text, out addr);
             }
             rv.Address = addr; 
-            rv.DataType = (ToolOpReadValue.Type)(byte)(readSizeBox.SelectedIndex);
+            rv.DataType = (ToolOpReadValue.Type)readSizeBox.SelectedIndex;
             rv.Value = 0;
             return rv;
         }
@@ -368,7 +368,7 @@ namespace ActiveNet
                 ushort.TryParse(writeAddressBox.Text, out addr);
             }
             wv.Address = addr;
-            wv.DataType = (ToolOpWriteValue.Type)(byte)(writeSizeBox.SelectedIndex);
+            wv.DataType = (ToolOpWriteValue.Type)writeSizeBox.SelectedIndex;
             wv.Value = long.Parse(writeValueBox.Text);
 
             return wv;

@@ -123,10 +123,10 @@ namespace ActiveNet
                 int headerLength = 0;
                 int numCarts = 0;
 
-                headerLength = (int)fs.ReadByte();
-                headerLength += (int)fs.ReadByte() << 8;
-                numCarts = (int)fs.ReadByte();
-                numCarts += (int)fs.ReadByte() << 8;
+                headerLength = fs.ReadByte();
+                headerLength += fs.ReadByte() << 8;
+                numCarts = fs.ReadByte();
+                numCarts += fs.ReadByte() << 8;
 
                 //position to the table of contents
                 fs.Seek(headerLength, SeekOrigin.Begin);

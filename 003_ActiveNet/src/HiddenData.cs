@@ -223,7 +223,7 @@ namespace ActiveNet
             {
               if (toolStatus.BarStatus >= 200)
                 mergedList[newRoad].ForeColour =
-                  UIAssistant.ForeColour((int) toolStatus.BarStatus);
+                  UIAssistant.ForeColour(toolStatus.BarStatus);
               else
                 mergedList[newRoad].ForeColour =
                   UIAssistant.ForeColour((int) toolStatus.Status);

@@ -88,10 +88,10 @@ namespace ActiveNet
                                     num2 += clientStream.Read(bytedata, num2, n - num2);
                                     if (num2 >= 4)
                                     {
-                                        n = (int)(int)bytedata[0];
-                                        n = (n << 8) + (int)bytedata[1];
-                                        n = (n << 8) + (int)bytedata[2];
-                                        n = (n << 8) + (int)bytedata[3];
+                                        n = bytedata[0];
+                                        n = (n << 8) + bytedata[1];
+                                        n = (n << 8) + bytedata[2];
+                                        n = (n << 8) + bytedata[3];
                                         // Anything under 4 is shorter than the header itself.
                                         if (n < 4 || n > bytedata.Length)
                                         {

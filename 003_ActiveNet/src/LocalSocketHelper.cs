@@ -393,7 +393,7 @@ namespace ActiveNet
                 using SQLiteCommand statusR = new SQLiteCommand(sqlStr, SQLiteCommonConnection.Connection);
                 statusR.Parameters.Add(new SQLiteParameter("@ToolId", uaq.ToolId));
 
-                short packetStatus = (short)0;
+                short packetStatus = 0;
                 object statusOb = statusR.ExecuteScalar();
                 if (statusOb != null)
                 {

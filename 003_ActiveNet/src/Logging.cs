@@ -14,7 +14,7 @@ namespace ActiveNet
         [Conditional("DEBUG_LOGGING")]
         internal static void ResetLog()
         {
-            StreamWriter sw = (StreamWriter)File.CreateText(@"C:\Documents and Settings\user.EXAMPLE\Desktop\Test\ActiveNet Log.txt");
+            StreamWriter sw = File.CreateText(@"C:\Documents and Settings\user.EXAMPLE\Desktop\Test\ActiveNet Log.txt");
             sw.WriteLine("Started: " + DateTime.Now.ToLongTimeString());
             sw.WriteLine("========================================================================");
             sw.Close();
@@ -23,7 +23,7 @@ namespace ActiveNet
         [Conditional("DEBUG_LOGGING")]
         internal static void LogLine(string className, string function, string message)
         {
-            StreamWriter sw = (StreamWriter)File.AppendText(@"C:\Documents and Settings\user.EXAMPLE\Desktop\Test\ActiveNet Log.txt");
+            StreamWriter sw = File.AppendText(@"C:\Documents and Settings\user.EXAMPLE\Desktop\Test\ActiveNet Log.txt");
             sw.WriteLine(DateTime.Now.ToLongTimeString() + " : " + className + " : " + function + " : " + message);
             sw.Close();
         }

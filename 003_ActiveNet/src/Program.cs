@@ -20,7 +20,7 @@ namespace ActiveNet
             // competes for one name; an assembly without a GuidAttribute throws here.
             var gAppGuid = ((GuidAttribute) (Assembly.GetExecutingAssembly()
                 .GetCustomAttributes(typeof(GuidAttribute), false)
-                .GetValue(0))).Value.ToString();
+                .GetValue(0))).Value;
             // The "Global\\" prefix makes the mutex visible across user sessions, so a second copy
             // is refused even from another login.
             using (var mutex = new Mutex(false, "Global\\" + gAppGuid))
