@@ -213,8 +213,7 @@ namespace ActiveNet
                 {
                     // With several Version rows, ExecuteScalar gives the first row only; a null
                     // value converts to 0.
-                    object defin = query.ExecuteScalar();
-                    retVal = System.Convert.ToInt32(defin);
+                    retVal = System.Convert.ToInt32(query.ExecuteScalar());
                 }
             }
             catch (SQLiteException)

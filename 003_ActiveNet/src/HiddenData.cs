@@ -451,9 +451,7 @@ namespace ActiveNet
               }
 
               line.Add(row.Source.ToString());
-              string[] output = line.ToArray();
-              string merged = string.Join(delimiter, output);
-              csv.AppendLine(merged);
+              csv.AppendLine(string.Join(delimiter, line.ToArray()));
             }
           }
           // The merged list is cleared after the text is built but before the file is written. It
@@ -569,16 +567,14 @@ namespace ActiveNet
     internal int GetTotalNumRows()
     {
       // The log event dictionary is left out of this total because its rows are never merged.
-      int Total = 0 + _adjustmentDict.Count + _toolStatusDict.Count + _toolOpDict.Count;
-      return Total;
+      return _adjustmentDict.Count + _toolStatusDict.Count + _toolOpDict.Count;
     }
     
     // To quickly get the number of rows in the database to optimise data grid view row load.
     internal int GetTotalRowsInDatabase()
     {
       // LogEvent is left out, to match the three tables that are shown in the grid.
-      int Total = 0 + GetRowsInTable("Adjustment") + GetRowsInTable("ToolStatus") + GetRowsInTable("ToolOperation");
-      return Total;
+      return GetRowsInTable("Adjustment") + GetRowsInTable("ToolStatus") + GetRowsInTable("ToolOperation");
     }
 
     private static int GetRowsInTable(string table)
@@ -639,8 +635,7 @@ namespace ActiveNet
                   // The date is converted to UTC to match the stored timestamps, and only records
                   // strictly older than it are removed.
                   command.Parameters.AddWithValue("@timestamp", form.TrimDate.ToUniversalTime());
-                  int thisDelete = command.ExecuteNonQuery();
-                  rowsDeleted += thisDelete;
+                  rowsDeleted += command.ExecuteNonQuery();
                 }
               }
             }
@@ -660,8 +655,7 @@ namespace ActiveNet
                   // when none is selected, which also decides whether the form offers the
                   // single-interface choice.
                   command.Parameters.AddWithValue("@aeiserialno", selectedQuavira);
-                  int thisDelete = command.ExecuteNonQuery();
-                  rowsDeleted += thisDelete;
+                  rowsDeleted += command.ExecuteNonQuery();
                 }
               }
             }
@@ -716,9 +710,8 @@ namespace ActiveNet
                                       SQLiteCommonConnection.Connection))
                 {
                   sqCommand.Parameters.AddWithValue("@tsHashCode", tsHashCode);
-                  int statusRowsChanged = sqCommand.ExecuteNonQuery();
                   // The total also counts the linked status rows, although it is not returned.
-                  rowsChangedTotal += statusRowsChanged;
+                  rowsChangedTotal += sqCommand.ExecuteNonQuery();
                 }
 
                 // This break is reached only for an Adjustment that had a linked status. Otherwise

@@ -90,8 +90,7 @@ namespace ActiveNet
         /// </summary>
         public bool StartScan(IPAddress ipAddress, IPAddress subnetMask)
         {
-            IPAddress ipAddr = ipAddress, maskAddr = subnetMask;
-            IPSegment segment = new IPSegment(ipAddr.ToString(), maskAddr.ToString());
+            IPSegment segment = new IPSegment(ipAddress.ToString(), subnetMask.ToString());
 
             uint totalHosts = 0;
             foreach (uint ipAddress2 in segment.Hosts())
@@ -115,7 +114,6 @@ namespace ActiveNet
                 _scannerStatus.NumDone = 0;
             }
 
-            var startTime = DateTime.Now;
             foreach (uint ipAddress2 in segment.Hosts())
             {
                 // Cancelling stops further hosts being queued. Pings already queued still run, but
@@ -158,7 +156,6 @@ namespace ActiveNet
                                                               }
                                                              );
             }
-            _ = (DateTime.Now - startTime).TotalMilliseconds;
             return true;
         }
 

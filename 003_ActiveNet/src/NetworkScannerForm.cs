@@ -100,8 +100,7 @@ namespace ActiveNet
             {
                 // legit IP address and subnet mask
                 IPSegment targetSubnet = new IPSegment(ip.ToString(), mask.ToString());
-                uint ipsTotal = 0;
-                ipsTotal = targetSubnet.NumberOfHosts;
+                uint ipsTotal = targetSubnet.NumberOfHosts;
                 // Scans over 4096 hosts are refused, and scans over 512 need confirmation, which
                 // keeps a blocking scan bounded.
                 if (ipsTotal > 4096)

@@ -157,8 +157,7 @@ namespace ActiveNet
             // The reply is deserialised as the same type as the request packet.
             var pbuf = ByteArrayConverter.RawSerialize(packet);
             var rbuf = SendReceive(ip, port, pbuf);
-            var rpacket = ByteArrayConverter.RawDeserialize(rbuf, 0, packet.GetType());
-            return rpacket;
+            return ByteArrayConverter.RawDeserialize(rbuf, 0, packet.GetType());
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using TorviTra;
-using ActiveNet.Properties;
 
 namespace ActiveNet
 {
@@ -37,7 +36,6 @@ namespace ActiveNet
         internal bool Update(Tables table, DateTime lastUpdate)
         {
             var result = false;
-            var settings = new Settings();
             switch (table)
             {
                 case Tables.Adjustment:
