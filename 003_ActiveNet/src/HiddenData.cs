@@ -124,24 +124,24 @@ namespace ActiveNet
 
     private void MergeToolOps(ref int i, AETool tool, MergedList mergedList, List<AETool> toolList)
     {
-      int newRoad;
+      int newRow;
       int origRow = 0;
     
       string thisStatus;
       foreach (PacketToolOp toolOp in _toolOpDict.Values)
         if (tool == null || tool.SerialNumber == toolOp.ToolId)
         {
-          // newRoad is the index of the row added on the next line, so the two steps must stay
+          // newRow is the index of the row added on the next line, so the two steps must stay
           // together and in this order.
-          newRoad = i++;
+          newRow = i++;
           mergedList.Add(new MergedData());
           // Timestamps are stored as UTC ticks, and the export converts them to local time.
-          mergedList[newRoad].Timestamp = new DateTime(toolOp.Timestamp, DateTimeKind.Utc);
+          mergedList[newRow].Timestamp = new DateTime(toolOp.Timestamp, DateTimeKind.Utc);
           // With no tool filter, the tool is looked up by ID, which relies on the refresh of the
           // tool list done before the merges.
-          mergedList[newRoad].Tool = tool == null ? SettingsManager.ToolFromId(toolOp.ToolId) : tool;
+          mergedList[newRow].Tool = tool == null ? SettingsManager.ToolFromId(toolOp.ToolId) : tool;
           string action = ToolOpDict.InstructionString(toolOp.Instruction);
-          mergedList[newRoad].Action = action;
+          mergedList[newRow].Action = action;
           thisStatus = UIAssistant.StatusString((int)toolOp.Status);
           if (toolOp.Instruction == PacketToolOp.Instructions.Configure)
           {
@@ -157,26 +157,26 @@ namespace ActiveNet
             else if (toolOp.Status == PacketHeader.PacketStatus.Success_Server)
               thisStatus = UIAssistant.OpCodeString(Constants.OpCode.CMD_KEYPRESS_SUCCESS);
           }
-          mergedList[newRoad].Status = thisStatus;
+          mergedList[newRow].Status = thisStatus;
 
-          mergedList[newRoad].Additional = ToolOpDict.AdditionalString(toolOp.Additional, toolOp.Instruction);
-          mergedList[newRoad].DataHashCode = toolOp.DataHashCode;
+          mergedList[newRow].Additional = ToolOpDict.AdditionalString(toolOp.Additional, toolOp.Instruction);
+          mergedList[newRow].DataHashCode = toolOp.DataHashCode;
           // OriginalRow restarts at 0 in each merge method, so it is only unique within one
           // source, not across the merged list.
-          mergedList[newRoad].OriginalRow = origRow++;
-          mergedList[newRoad].Source = UIAssistant.SourceString((int)toolOp.Source);
+          mergedList[newRow].OriginalRow = origRow++;
+          mergedList[newRow].Source = UIAssistant.SourceString((int)toolOp.Source);
           // Statuses whose text starts with "Unco" are drawn in brown instead of the status
           // colour. The Length check keeps Substring from throwing on short text.
-          if (mergedList[newRoad].Status.Length > 4 && mergedList[newRoad].Status.Substring(0, 4) == "Unco")
-            mergedList[newRoad].ForeColour = Color.SaddleBrown;
+          if (mergedList[newRow].Status.Length > 4 && mergedList[newRow].Status.Substring(0, 4) == "Unco")
+            mergedList[newRow].ForeColour = Color.SaddleBrown;
           else
-            mergedList[newRoad].ForeColour = UIAssistant.ForeColour((int) toolOp.Status);
+            mergedList[newRow].ForeColour = UIAssistant.ForeColour((int) toolOp.Status);
         }
     }
 
     private void MergeToolStatus(ref int i, AETool tool, MergedList mergedList, List<AETool> toolList)
     {
-      int newRoad;
+      int newRow;
       byte chargeRaw;
       int origRow = 0;
       
@@ -185,15 +185,15 @@ namespace ActiveNet
         if (toolStatus.AdjustmentHashCode == 0)
           if( tool == null || tool.SerialNumber == toolStatus.ToolId)
           {
-            newRoad = i++;
+            newRow = i++;
             mergedList.Add(new MergedData());
 // ReSharper disable SpecifyACultureInStringConversionExplicitly
             DateTime timeocurred = new DateTime(toolStatus.Timestamp, DateTimeKind.Utc);
 
-            mergedList[newRoad].Timestamp = timeocurred;
+            mergedList[newRow].Timestamp = timeocurred;
 
-            mergedList[newRoad].Tool = tool == null ? SettingsManager.ToolFromId(toolStatus.ToolId) : tool;
-            mergedList[newRoad].Action = "Tool check";
+            mergedList[newRow].Tool = tool == null ? SettingsManager.ToolFromId(toolStatus.ToolId) : tool;
+            mergedList[newRow].Action = "Tool check";
             thisStatus = UIAssistant.StatusString((int)toolStatus.Status);
             if (toolStatus.Status == PacketHeader.PacketStatus.Success_Client)
               thisStatus = UIAssistant.OpCodeString(Constants.OpCode.TOOL_SUCCESS);
@@ -201,31 +201,31 @@ namespace ActiveNet
               thisStatus = UIAssistant.OpCodeString(Constants.OpCode.CMD_TOOL_SUCCESS);
             else if (toolStatus.BarStatus >= 200)
               thisStatus = UIAssistant.OpCodeString((Constants.OpCode)toolStatus.BarStatus);
-            mergedList[newRoad].Status = thisStatus;
+            mergedList[newRow].Status = thisStatus;
    
             chargeRaw = toolStatus.BatteryLevel;
             // Battery is the cube of the raw level as a fraction, scaled to percent: raw 50 gives
             // 100 * 0.5^3 = 12, raw 80 gives 51 and raw 100 gives 100.
-            mergedList[newRoad].Battery = (int) (100d * (chargeRaw/100d * (chargeRaw/100d)) * (chargeRaw/100d));
+            mergedList[newRow].Battery = (int) (100d * (chargeRaw/100d * (chargeRaw/100d)) * (chargeRaw/100d));
             // A reading is only kept for a completed check or a bar status of 200; otherwise -1
             // marks it as having no value, which the export writes as an empty cell.
             if (thisStatus != "Completed" && (byte) toolStatus.BarStatus != 200)
-              mergedList[newRoad].Battery = -1;
-            mergedList[newRoad].Additional = "";
-            mergedList[newRoad].DataHashCode = toolStatus.DataHashCode;
-            mergedList[newRoad].OriginalRow = origRow++;
-            mergedList[newRoad].Source = UIAssistant.SourceString((int)toolStatus.Source);
-            MergeUnitData(newRoad, toolStatus, mergedList);
+              mergedList[newRow].Battery = -1;
+            mergedList[newRow].Additional = "";
+            mergedList[newRow].DataHashCode = toolStatus.DataHashCode;
+            mergedList[newRow].OriginalRow = origRow++;
+            mergedList[newRow].Source = UIAssistant.SourceString((int)toolStatus.Source);
+            MergeUnitData(newRow, toolStatus, mergedList);
 
-            if (mergedList[newRoad].Status.Length > 4 && mergedList[newRoad].Status.Substring(0, 4) == "Unco")
-              mergedList[newRoad].ForeColour = Color.SaddleBrown;
+            if (mergedList[newRow].Status.Length > 4 && mergedList[newRow].Status.Substring(0, 4) == "Unco")
+              mergedList[newRow].ForeColour = Color.SaddleBrown;
             else
             {
               if (toolStatus.BarStatus >= 200)
-                mergedList[newRoad].ForeColour =
+                mergedList[newRow].ForeColour =
                   UIAssistant.ForeColour(toolStatus.BarStatus);
               else
-                mergedList[newRoad].ForeColour =
+                mergedList[newRow].ForeColour =
                   UIAssistant.ForeColour((int) toolStatus.Status);
             }
 // ReSharper restore SpecifyACultureInStringConversionExplicitly
@@ -234,7 +234,7 @@ namespace ActiveNet
 
     private void MergeAdjustments(ref int i, AETool tool, MergedList mergedList, List<AETool> toolList)
     {
-      int newRoad;
+      int newRow;
       short[] adj = new short[8];
 
       byte chargeRaw;
@@ -247,21 +247,21 @@ namespace ActiveNet
         {
         if (tool == null || tool.SerialNumber == adjustment.ToolId)
         {
-          newRoad = i++;
+          newRow = i++;
           _mergedList.Add(new MergedData());
 // ReSharper disable SpecifyACultureInStringConversionExplicitly
           DateTime timeocurred = new DateTime(adjustment.Timestamp, DateTimeKind.Utc);
 
-          mergedList[newRoad].Timestamp = timeocurred;
+          mergedList[newRow].Timestamp = timeocurred;
 
-          mergedList[newRoad].Tool = tool == null ? SettingsManager.ToolFromId(adjustment.ToolId) : tool;
-          mergedList[newRoad].Action = "Compensation";
+          mergedList[newRow].Tool = tool == null ? SettingsManager.ToolFromId(adjustment.ToolId) : tool;
+          mergedList[newRow].Action = "Compensation";
           thisStatus = UIAssistant.StatusString((int)adjustment.Status);
           if (adjustment.Status == PacketHeader.PacketStatus.Success_Client)
               thisStatus = UIAssistant.OpCodeString(Constants.OpCode.COMP_SUCCESS);
           else if (adjustment.Status == PacketHeader.PacketStatus.Success_Server)
               thisStatus = UIAssistant.OpCodeString(Constants.OpCode.CMD_COMP_SUCCESS);
-          mergedList[newRoad].Status = thisStatus;
+          mergedList[newRow].Status = thisStatus;
           adj[0] = adjustment.Adjustment0;
           adj[1] = adjustment.Adjustment1;
           adj[2] = adjustment.Adjustment2;
@@ -276,33 +276,33 @@ namespace ActiveNet
           // When there is no linked tool status, only the seven adjustment values are shown.
           // Battery and unit data are filled in only for the two compensation failure statuses.
           if (toolStatus == null)
-            mergedList[newRoad].Additional = string.Format("{0},{1},{2},{3},{4},{5},{6}", adj[0], adj[1], adj[2], adj[3], adj[4], adj[5], adj[6]);
+            mergedList[newRow].Additional = string.Format("{0},{1},{2},{3},{4},{5},{6}", adj[0], adj[1], adj[2], adj[3], adj[4], adj[5], adj[6]);
           else if (adjustment.Status == PacketHeader.PacketStatus.Fail_CompensationFailed
             || adjustment.Status == PacketHeader.PacketStatus.Fail_ZeroComp_TooBig)
           {
             chargeRaw = toolStatus.BatteryLevel;
-            mergedList[newRoad].Additional = string.Format("{0},{1},{2},{3},{4},{5},{6}", adj[0], adj[1], adj[2],
+            mergedList[newRow].Additional = string.Format("{0},{1},{2},{3},{4},{5},{6}", adj[0], adj[1], adj[2],
                                                            adj[3], adj[4], adj[5], adj[6]);
-            mergedList[newRoad].Battery = (int) (100d * (chargeRaw/100d * (chargeRaw/100d)) * (chargeRaw/100d));
+            mergedList[newRow].Battery = (int) (100d * (chargeRaw/100d * (chargeRaw/100d)) * (chargeRaw/100d));
             // The bar status overrides the compensation status text here, and below it also sets
             // the row colour whenever the linked status has one of 200 or more.
             if (toolStatus.BarStatus >= 200)
-              mergedList[newRoad].Status = UIAssistant.OpCodeString((Constants.OpCode)toolStatus.BarStatus);
-            MergeUnitData(newRoad, toolStatus, mergedList);
+              mergedList[newRow].Status = UIAssistant.OpCodeString((Constants.OpCode)toolStatus.BarStatus);
+            MergeUnitData(newRow, toolStatus, mergedList);
           }
 
-          mergedList[newRoad].DataHashCode = adjustment.DataHashCode;
-          mergedList[newRoad].OriginalRow = origRow++;
-          mergedList[newRoad].Source = UIAssistant.SourceString((int)adjustment.Source);
+          mergedList[newRow].DataHashCode = adjustment.DataHashCode;
+          mergedList[newRow].OriginalRow = origRow++;
+          mergedList[newRow].Source = UIAssistant.SourceString((int)adjustment.Source);
 
-          if (mergedList[newRoad].Status.Length > 4 && mergedList[newRoad].Status.Substring(0, 4) == "Unco")
-            mergedList[newRoad].ForeColour = Color.SaddleBrown;
+          if (mergedList[newRow].Status.Length > 4 && mergedList[newRow].Status.Substring(0, 4) == "Unco")
+            mergedList[newRow].ForeColour = Color.SaddleBrown;
           else
           {
             if (toolStatus != null && toolStatus.BarStatus >= 200)
-              mergedList[newRoad].ForeColour = UIAssistant.ForeColour(toolStatus.BarStatus);
+              mergedList[newRow].ForeColour = UIAssistant.ForeColour(toolStatus.BarStatus);
             else
-              mergedList[newRoad].ForeColour = UIAssistant.ForeColour((int)adjustment.Status);
+              mergedList[newRow].ForeColour = UIAssistant.ForeColour((int)adjustment.Status);
           }
 // ReSharper restore SpecifyACultureInStringConversionExplicitly
           }
@@ -314,76 +314,76 @@ namespace ActiveNet
     }
 
     // Status and offset of all 7 units
-    private void MergeUnitData(int newRoad, PacketToolStatus toolStatus, MergedList mergedList)
+    private void MergeUnitData(int newRow, PacketToolStatus toolStatus, MergedList mergedList)
     {
-      short temp;
-      string tempS;
+      short unitStatus;
+      string unitStatusText;
 
-      temp = toolStatus.GetUnitStatus(0);
-      tempS = SetUnitStatus(temp);
-      mergedList[newRoad].SetUnitStatus(0, tempS);
+      unitStatus = toolStatus.GetUnitStatus(0);
+      unitStatusText = UnitStatusString(unitStatus);
+      mergedList[newRow].SetUnitStatus(0, unitStatusText);
       // When the status is -1 or 0, the text is empty, and the left side of the || short-circuits,
-      // so tempS[0] is never read on an empty string. Unit statuses other than OK, -1 and 0 come
-      // back as "s" plus the number, and those units get no range either.
-      if (temp <= 0 || temp > 0 && tempS[0] == 's')
-        mergedList[newRoad].SetUnitOffset(0, -1);
+      // so unitStatusText[0] is never read on an empty string. Unit statuses other than OK, -1
+      // and 0 come back as "s" plus the number, and those units get no range either.
+      if (unitStatus <= 0 || unitStatus > 0 && unitStatusText[0] == 's')
+        mergedList[newRow].SetUnitOffset(0, -1);
       else
-        mergedList[newRoad].SetUnitOffset(0, toolStatus.GetUnitOffset(0));
+        mergedList[newRow].SetUnitOffset(0, toolStatus.GetUnitOffset(0));
 
-      temp = toolStatus.GetUnitStatus(1);
-      tempS = SetUnitStatus(temp);
-      mergedList[newRoad].SetUnitStatus(1, tempS);
-      if (temp <= 0 || temp > 0 && tempS[0] == 's')
-        mergedList[newRoad].SetUnitOffset(1, -1);
+      unitStatus = toolStatus.GetUnitStatus(1);
+      unitStatusText = UnitStatusString(unitStatus);
+      mergedList[newRow].SetUnitStatus(1, unitStatusText);
+      if (unitStatus <= 0 || unitStatus > 0 && unitStatusText[0] == 's')
+        mergedList[newRow].SetUnitOffset(1, -1);
       else
-        mergedList[newRoad].SetUnitOffset(1, toolStatus.GetUnitOffset(1));
+        mergedList[newRow].SetUnitOffset(1, toolStatus.GetUnitOffset(1));
 
-      temp = toolStatus.GetUnitStatus(2);
-      tempS = SetUnitStatus(temp);
-      mergedList[newRoad].SetUnitStatus(2, tempS);
-      if (temp <= 0 || temp > 0 && tempS[0] == 's')
-        mergedList[newRoad].SetUnitOffset(2, -1);
+      unitStatus = toolStatus.GetUnitStatus(2);
+      unitStatusText = UnitStatusString(unitStatus);
+      mergedList[newRow].SetUnitStatus(2, unitStatusText);
+      if (unitStatus <= 0 || unitStatus > 0 && unitStatusText[0] == 's')
+        mergedList[newRow].SetUnitOffset(2, -1);
       else
-        mergedList[newRoad].SetUnitOffset(2, toolStatus.GetUnitOffset(2));
+        mergedList[newRow].SetUnitOffset(2, toolStatus.GetUnitOffset(2));
 
-      temp = toolStatus.GetUnitStatus(3);
-      tempS = SetUnitStatus(temp);
-      mergedList[newRoad].SetUnitStatus(3, tempS);
-      if (temp <= 0 || temp > 0 && tempS[0] == 's')
-        mergedList[newRoad].SetUnitOffset(3, -1);
+      unitStatus = toolStatus.GetUnitStatus(3);
+      unitStatusText = UnitStatusString(unitStatus);
+      mergedList[newRow].SetUnitStatus(3, unitStatusText);
+      if (unitStatus <= 0 || unitStatus > 0 && unitStatusText[0] == 's')
+        mergedList[newRow].SetUnitOffset(3, -1);
       else
-        mergedList[newRoad].SetUnitOffset(3, toolStatus.GetUnitOffset(3));
+        mergedList[newRow].SetUnitOffset(3, toolStatus.GetUnitOffset(3));
 
-      temp = toolStatus.GetUnitStatus(4);
-      tempS = SetUnitStatus(temp);
-      mergedList[newRoad].SetUnitStatus(4, tempS);
-      if (temp <= 0 || temp > 0 && tempS[0] == 's')
-        mergedList[newRoad].SetUnitOffset(4, -1);
+      unitStatus = toolStatus.GetUnitStatus(4);
+      unitStatusText = UnitStatusString(unitStatus);
+      mergedList[newRow].SetUnitStatus(4, unitStatusText);
+      if (unitStatus <= 0 || unitStatus > 0 && unitStatusText[0] == 's')
+        mergedList[newRow].SetUnitOffset(4, -1);
       else
-        mergedList[newRoad].SetUnitOffset(4, toolStatus.GetUnitOffset(4));
+        mergedList[newRow].SetUnitOffset(4, toolStatus.GetUnitOffset(4));
 
-      temp = toolStatus.GetUnitStatus(5);
-      tempS = SetUnitStatus(temp);
-      mergedList[newRoad].SetUnitStatus(5, tempS);
-      if (temp <= 0 || temp > 0 && tempS[0] == 's')
-        mergedList[newRoad].SetUnitOffset(5, -1);
+      unitStatus = toolStatus.GetUnitStatus(5);
+      unitStatusText = UnitStatusString(unitStatus);
+      mergedList[newRow].SetUnitStatus(5, unitStatusText);
+      if (unitStatus <= 0 || unitStatus > 0 && unitStatusText[0] == 's')
+        mergedList[newRow].SetUnitOffset(5, -1);
       else
-        mergedList[newRoad].SetUnitOffset(5, toolStatus.GetUnitOffset(5));
+        mergedList[newRow].SetUnitOffset(5, toolStatus.GetUnitOffset(5));
 
-      temp = toolStatus.GetUnitStatus(6);
-      tempS = SetUnitStatus(temp);
-      mergedList[newRoad].SetUnitStatus(6, tempS);
-      if (temp <= 0 || temp > 0 && tempS[0] == 's')
-        mergedList[newRoad].SetUnitOffset(6, -1);
+      unitStatus = toolStatus.GetUnitStatus(6);
+      unitStatusText = UnitStatusString(unitStatus);
+      mergedList[newRow].SetUnitStatus(6, unitStatusText);
+      if (unitStatus <= 0 || unitStatus > 0 && unitStatusText[0] == 's')
+        mergedList[newRow].SetUnitOffset(6, -1);
       else
-        mergedList[newRoad].SetUnitOffset(6, toolStatus.GetUnitOffset(6));
+        mergedList[newRow].SetUnitOffset(6, toolStatus.GetUnitOffset(6));
     }
 
     /// <summary>
     /// 128 and 129 both read as "OK", -1 and 0 give an empty string, and any other value becomes
     /// "s" plus the number, for example 5 gives "s5".
     /// </summary>
-    private static string SetUnitStatus(short status)
+    private static string UnitStatusString(short status)
     {
 // ReSharper disable SpecifyACultureInStringConversionExplicitly
       if (status == -1)
@@ -420,12 +420,12 @@ namespace ActiveNet
           csv.AppendLine(string.Join(delimiter, line.ToArray()));
           // Each interface contributes its own merged list, and its serial number becomes the
           // first column of every line it adds.
-          foreach (System.Tuple<AEInterface, HiddenData> fileInfo in data)
+          foreach (System.Tuple<AEInterface, HiddenData> interfaceData in data)
           {
-            foreach (MergedData row in fileInfo.Item2.MergedList)
+            foreach (MergedData row in interfaceData.Item2.MergedList)
             {
               line.Clear();
-              line.Add(fileInfo.Item1.SerialNumber.ToString());
+              line.Add(interfaceData.Item1.SerialNumber.ToString());
               // The time is written as local time using the current culture's format.
               line.Add(row.Timestamp.ToLocalTime().ToString());
               line.Add(row.Tool == null ? "" : row.Tool.SerialNumber.ToString());
@@ -549,8 +549,8 @@ namespace ActiveNet
       sorted.Sort((pa1, pa2) => pa1.Timestamp.CompareTo( pa2.Timestamp));
 
       // Add to the dictionary.
-      foreach (PacketToolOp adjustment in sorted)
-        _toolOpDict[adjustment.DataHashCode] = adjustment;
+      foreach (PacketToolOp toolOp in sorted)
+        _toolOpDict[toolOp.DataHashCode] = toolOp;
 
       // Delete the list.
       toolOpRecords.Clear();
