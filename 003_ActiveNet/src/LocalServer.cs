@@ -62,13 +62,13 @@ namespace ActiveNet
                 {
                     // Framing is a 4-byte big-endian total length, counting the header itself,
                     // followed by the payload. Only the header is read at first.
-                    int n = 4;
+                    int messageLength = 4;
                     using (TcpClient tcpClient = listener.AcceptTcpClient())
                     {
                         // 20,000,000 ticks of 100 ns gives a two-second deadline for the whole
                         // message.
-                        long num = System.DateTime.Now.Ticks + 20000000L;
-                        int num2 = 0;
+                        long deadline = System.DateTime.Now.Ticks + 20000000L;
+                        int bytesRead = 0;
                         // A client that stops sending fails the read after two seconds, so the
                         // deadline is reached.
                         tcpClient.ReceiveTimeout = 2000;
@@ -76,24 +76,25 @@ namespace ActiveNet
                         {
                             do
                             {
-                                if (System.DateTime.Now.Ticks > num)
+                                if (System.DateTime.Now.Ticks > deadline)
                                 {
                                     throw new Exception("Network socket receive timeout.");
                                 }
                                 try
                                 {
-                                    // Reading at most n - num2 bytes never runs past the current
-                                    // message. Once the header is in, n becomes the total, e.g.
-                                    // bytes 00 00 00 0A give n = 10, which is 6 payload bytes.
-                                    num2 += clientStream.Read(bytedata, num2, n - num2);
-                                    if (num2 >= 4)
+                                    // Reading at most messageLength - bytesRead bytes never runs
+                                    // past the current message. Once the header is in,
+                                    // messageLength becomes the total, e.g. bytes 00 00 00 0A give
+                                    // messageLength = 10, which is 6 payload bytes.
+                                    bytesRead += clientStream.Read(bytedata, bytesRead, messageLength - bytesRead);
+                                    if (bytesRead >= 4)
                                     {
-                                        n = bytedata[0];
-                                        n = (n << 8) + bytedata[1];
-                                        n = (n << 8) + bytedata[2];
-                                        n = (n << 8) + bytedata[3];
+                                        messageLength = bytedata[0];
+                                        messageLength = (messageLength << 8) + bytedata[1];
+                                        messageLength = (messageLength << 8) + bytedata[2];
+                                        messageLength = (messageLength << 8) + bytedata[3];
                                         // Anything under 4 is shorter than the header itself.
-                                        if (n < 4 || n > bytedata.Length)
+                                        if (messageLength < 4 || messageLength > bytedata.Length)
                                         {
                                             throw new Exception("Network socket message length out of range.");
                                         }
@@ -104,15 +105,16 @@ namespace ActiveNet
                                     throw;
                                 }
                             }
-                            while (num2 < n);
-                            byte[] array = new byte[n - 4];
-                            Array.Copy(bytedata, 4, array, 0, n - 4);
-                            // A header-only message (n = 4) is accepted but not processed.
-                            if (array.Length != 0)
+                            while (bytesRead < messageLength);
+                            byte[] payload = new byte[messageLength - 4];
+                            Array.Copy(bytedata, 4, payload, 0, messageLength - 4);
+                            // A header-only message (messageLength = 4) is accepted but not
+                            // processed.
+                            if (payload.Length != 0)
                             {
                                 lock (_lock)
                                 {
-                                    localSocketHelper.ProcessMsg(clientStream, array, sqlitePath);
+                                    localSocketHelper.ProcessMsg(clientStream, payload, sqlitePath);
                                 }
                             }
                         }
