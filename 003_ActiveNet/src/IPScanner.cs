@@ -93,7 +93,7 @@ namespace ActiveNet
             IPSegment segment = new IPSegment(ipAddress.ToString(), subnetMask.ToString());
 
             uint totalHosts = 0;
-            foreach (uint ipAddress2 in segment.Hosts())
+            foreach (uint host in segment.Hosts())
             {
                 totalHosts++;
             }
@@ -114,7 +114,7 @@ namespace ActiveNet
                 _scannerStatus.NumDone = 0;
             }
 
-            foreach (uint ipAddress2 in segment.Hosts())
+            foreach (uint host in segment.Hosts())
             {
                 // Cancelling stops further hosts being queued. Pings already queued still run, but
                 // they raise no event.
@@ -126,7 +126,7 @@ namespace ActiveNet
                 // computed.
                 lock (_scannerStatus.Lock) { _scannerStatus.NumStarted++; }
                 // A fresh local on each iteration, so every closure keeps its own address.
-                string loopIp = IPSegment.ToIpString(ipAddress2);
+                string loopIp = IPSegment.ToIpString(host);
                 System.Threading.ThreadPool.QueueUserWorkItem(state =>
                                                               {
                                                                   string name = null;

@@ -138,14 +138,14 @@ namespace ActiveNet
                 var records = RunScan((int) ipsTotal);
 
                 interfaceList.Items.Clear();
-                foreach (IpRecord s in records)
+                foreach (IpRecord record in records)
                 {
-                    ListViewItem li = interfaceList.Items.Add(s.ip);
-                    li.SubItems.Add(s.name);
+                    ListViewItem li = interfaceList.Items.Add(record.ip);
+                    li.SubItems.Add(record.name);
                     // Interfaces that are already configured are greyed out, and that grey colour
                     // is what InterfaceList_SelectedIndexChanged uses to stop them being added
                     // again.
-                    if (_existingInterfaces.Contains(s.ip)) li.BackColor = Color.LightGray;
+                    if (_existingInterfaces.Contains(record.ip)) li.BackColor = Color.LightGray;
                 }
 
                 interfaceList.Enabled = true;
@@ -210,11 +210,11 @@ namespace ActiveNet
                     ipObj = _targets.Dequeue();
                 }
                 string ip = ipObj.ToString();
-                Ping p = new Ping();
-                PingReply r;
+                Ping ping = new Ping();
+                PingReply reply;
                 try
                 {
-                    r = p.Send(ip, 1000);
+                    reply = ping.Send(ip, 1000);
                 }
                 catch (Exception)
                 {
@@ -224,9 +224,9 @@ namespace ActiveNet
                 }
                 finally
                 {
-                    p.Dispose();
+                    ping.Dispose();
                 }
-                if (r.Status == IPStatus.Success)
+                if (reply.Status == IPStatus.Success)
                 {
                     string name = "";
                     try

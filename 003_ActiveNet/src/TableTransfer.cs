@@ -39,30 +39,30 @@ namespace ActiveNet
             switch (table)
             {
                 case Tables.Adjustment:
-                    var packet1 = new PacketAdjustment();
+                    var adjustmentPacket = new PacketAdjustment();
                     // The request starts one minute before lastUpdate, so records stamped just
                     // before the last transfer are fetched again rather than missed.
-                    packet1.Timestamp = (lastUpdate - new TimeSpan(0, 1, 0)).Ticks;
-                    var packet1Handler = new PacketAdjustmentHandler("");
-                    result = UpdateTable(packet1, packet1Handler);
+                    adjustmentPacket.Timestamp = (lastUpdate - new TimeSpan(0, 1, 0)).Ticks;
+                    var adjustmentHandler = new PacketAdjustmentHandler("");
+                    result = UpdateTable(adjustmentPacket, adjustmentHandler);
                     break;
                 case Tables.ToolStatus:
-                    var packet2 = new PacketToolStatus();
-                    packet2.Timestamp = (lastUpdate - new TimeSpan(0, 1, 0)).Ticks;
-                    var packet2Handler = new PacketToolStatusHandler("");
-                    result = UpdateTable(packet2, packet2Handler);
+                    var toolStatusPacket = new PacketToolStatus();
+                    toolStatusPacket.Timestamp = (lastUpdate - new TimeSpan(0, 1, 0)).Ticks;
+                    var toolStatusHandler = new PacketToolStatusHandler("");
+                    result = UpdateTable(toolStatusPacket, toolStatusHandler);
                     break;
                 case Tables.ToolOperation:
-                    var packet3 = new PacketToolOp();
-                    packet3.Timestamp = (lastUpdate - new TimeSpan(0,1,0)).Ticks;
-                    var packet3Handler = new PacketToolOpHandler("");
-                    result = UpdateTable(packet3, packet3Handler);
+                    var toolOpPacket = new PacketToolOp();
+                    toolOpPacket.Timestamp = (lastUpdate - new TimeSpan(0,1,0)).Ticks;
+                    var toolOpHandler = new PacketToolOpHandler("");
+                    result = UpdateTable(toolOpPacket, toolOpHandler);
                     break;
                 case Tables.LogEvent:
-                    var packet4 = new PacketLogEvent();
-                    packet4.Timestamp = (lastUpdate - new TimeSpan(0, 1, 0)).Ticks;
-                    var packet4Handler = new PacketLogEventHandler("");
-                    result = UpdateTable(packet4, packet4Handler);
+                    var logEventPacket = new PacketLogEvent();
+                    logEventPacket.Timestamp = (lastUpdate - new TimeSpan(0, 1, 0)).Ticks;
+                    var logEventHandler = new PacketLogEventHandler("");
+                    result = UpdateTable(logEventPacket, logEventHandler);
                     break;
                 // All covers the three tool tables only; LogEvent must be requested on its own.
                 // The result is true if any of the three transfers succeeded.
