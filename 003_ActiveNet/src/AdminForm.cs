@@ -329,10 +329,10 @@ namespace ActiveNet
         private ToolOpMemoryDump MemoryDump()
         {
             var md = new ToolOpMemoryDump();
-            ushort dumpSize;
-            ushort.TryParse(dumpBaseBox.Text, out dumpSize);
+            ushort baseAddress;
+            ushort.TryParse(dumpBaseBox.Text, out baseAddress);
 
-            md.BaseAddress = dumpSize;
+            md.BaseAddress = baseAddress;
             
             return md;
         }

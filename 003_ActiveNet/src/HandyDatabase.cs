@@ -137,9 +137,9 @@ namespace ActiveNet
 					// The entry id is not needed here; only the count is used, to skip the entry.
 					fs.ReadByte();
 					fs.ReadByte();
-					int t = fs.ReadByte();
+					int numParameters = fs.ReadByte();
 
-					fs.Seek(2 * t, SeekOrigin.Current);
+					fs.Seek(2 * numParameters, SeekOrigin.Current);
                 }
 
 				// continue reading until we've found the right cartridge id, then quit.
@@ -150,10 +150,10 @@ namespace ActiveNet
 					long pos = fs.Position;
 
 					// read the size of the next block
-					int s = fs.ReadByte();
+					int blockSize = fs.ReadByte();
 
-					// s < 0 indicates we've reached the end of the file
-					if (s <= 0)
+					// blockSize < 0 indicates we've reached the end of the file
+					if (blockSize <= 0)
 						break;
 
 					// these are the fixed fields in any block
@@ -175,7 +175,7 @@ namespace ActiveNet
 						{
 							// Only type 2 blocks are returned. A matching id in another block type
 							// is skipped, and the search goes on.
-							fs.Position = pos + s;
+							fs.Position = pos + blockSize;
 							continue;
 						}
 
@@ -205,7 +205,7 @@ namespace ActiveNet
 					}
 					else //keep looking
 					{
-						fs.Position = pos + s;
+						fs.Position = pos + blockSize;
 					}
 				}
 

@@ -61,7 +61,7 @@ namespace ActiveNet
         internal static bool SetupFromFile(ref MotorDriveParameters parameters)
         {
             bool success = false;
-            using (OpenFileDialog openFileDialog3 = new OpenFileDialog
+            using (OpenFileDialog openFileDialog = new OpenFileDialog
                                                     {
                                                         AddExtension = true,
                                                         AutoUpgradeEnabled = true,
@@ -75,10 +75,10 @@ namespace ActiveNet
                                                         Title = @"Read Script",
                                                     })
             {
-                if (openFileDialog3.ShowDialog() == DialogResult.OK)
+                if (openFileDialog.ShowDialog() == DialogResult.OK)
                 {
                     string script;
-                    using (var streamReader = new StreamReader(openFileDialog3.FileName))
+                    using (var streamReader = new StreamReader(openFileDialog.FileName))
                     {
                         script = streamReader.ReadToEnd();
                     }

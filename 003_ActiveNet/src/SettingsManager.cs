@@ -225,15 +225,15 @@ namespace ActiveNet
         private void ToolListReader(SQLiteDataReader rdr)
         {
             _toolList = new List<AETool>();
-            var idiOrdinal = rdr.GetOrdinal("ID");
-            var siOrdinal = rdr.GetOrdinal("SerialNumber");
+            var idOrdinal = rdr.GetOrdinal("ID");
+            var serialNumberOrdinal = rdr.GetOrdinal("SerialNumber");
             var userNameOrdinal = rdr.GetOrdinal("UserName");
             while (rdr.Read())
             {
                 var tool = new AETool
                 {
-                    ID = rdr.GetInt32(idiOrdinal),
-                    SerialNumber = rdr.GetInt32(siOrdinal),
+                    ID = rdr.GetInt32(idOrdinal),
+                    SerialNumber = rdr.GetInt32(serialNumberOrdinal),
                     UserName = (rdr.GetValue(userNameOrdinal) ?? "").ToString()
                 };
                 _toolList.Add(tool);
@@ -260,15 +260,15 @@ namespace ActiveNet
                 // by serial number; otherwise the query's serial-number order is kept.
                 if (Settings.Default.ShowUserToolNames)
                 {
-                    var t3 = result.Where(t => t.UserName.Length > 0).OrderBy(t => t.UserName);
-                    tlist.AddRange(t3);
-                    var t4 = result.Where(t => t.UserName.Length == 0).OrderBy(t => t.SerialNumber);
-                    tlist.AddRange(t4);
+                    var namedTools = result.Where(t => t.UserName.Length > 0).OrderBy(t => t.UserName);
+                    tlist.AddRange(namedTools);
+                    var nameLessTools = result.Where(t => t.UserName.Length == 0).OrderBy(t => t.SerialNumber);
+                    tlist.AddRange(nameLessTools);
                 }
                 else
                 {
-                    IEnumerable<AETool> t5 = result.Select(t => t);
-                    tlist.AddRange(t5);
+                    IEnumerable<AETool> serialSortedTools = result.Select(t => t);
+                    tlist.AddRange(serialSortedTools);
                 }
             }
             catch (Exception)
@@ -356,7 +356,7 @@ namespace ActiveNet
         /// Adds a tool for an unknown id without any message box; duplicates are still refused by
         /// AddTool.
         /// </summary>
-        internal void CheckToolIdExists(int toolId, ComboBox toolIdActionBox, IWin32Window a)
+        internal void CheckToolIdExists(int toolId, ComboBox toolIdActionBox, IWin32Window owner)
         {
             var found = GetToolList().Any(item => item.SerialNumber == toolId);
             if (!found)

@@ -19,29 +19,29 @@ namespace ActiveNet
         /// </summary>
         private void ToolParamsForm_Shown(object sender, EventArgs e)
         {
-            using (OpenFileDialog tpDD = new OpenFileDialog())
+            using (OpenFileDialog openFileDialog = new OpenFileDialog())
             {
-                tpDD.AddExtension = true;
-                tpDD.AutoUpgradeEnabled = true;
-                tpDD.CheckFileExists = true;
-                tpDD.DefaultExt = "txt";
-                tpDD.FileName = "Tool parameters.txt";
-                tpDD.Multiselect = false;
-                tpDD.RestoreDirectory = true;
-                tpDD.Title = "Open Tool Parameter file";
+                openFileDialog.AddExtension = true;
+                openFileDialog.AutoUpgradeEnabled = true;
+                openFileDialog.CheckFileExists = true;
+                openFileDialog.DefaultExt = "txt";
+                openFileDialog.FileName = "Tool parameters.txt";
+                openFileDialog.Multiselect = false;
+                openFileDialog.RestoreDirectory = true;
+                openFileDialog.Title = "Open Tool Parameter file";
 
-                if(tpDD.ShowDialog(this) == DialogResult.OK)
+                if(openFileDialog.ShowDialog(this) == DialogResult.OK)
                 {
                     //
                     // load in the file and parse it
                     try
                     {
-                        string txt = File.ReadAllText(tpDD.FileName);
+                        string txt = File.ReadAllText(openFileDialog.FileName);
 
-                        ToolOpToolParameters tpars = new ToolOpToolParameters();
-                        tpars.Parse(txt);
+                        ToolOpToolParameters toolParameters = new ToolOpToolParameters();
+                        toolParameters.Parse(txt);
 
-                        paramsBox.Text = tpars.Description();
+                        paramsBox.Text = toolParameters.Description();
                     }
                     catch (Exception ex)
                     {
