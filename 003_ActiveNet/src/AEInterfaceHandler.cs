@@ -83,14 +83,14 @@ namespace ActiveNet
 
                 try
                 {
-                    byte[] Send = packet.ConvertToPacket();
+                    byte[] sendBytes = packet.ConvertToPacket();
                         byte[] returnBytes;
 
                         try
                         {
                             // Any send failure or null reply is rethrown as one connection error,
                             // which the outer catch shows before the method returns false.
-                            returnBytes = SocketClient.SendReceive(this.IP, this.Port, Send);
+                            returnBytes = SocketClient.SendReceive(this.IP, this.Port, sendBytes);
                             if (null == returnBytes)
                             {
                                 throw new Exception("No data");
@@ -173,8 +173,8 @@ namespace ActiveNet
             try
             {
                 // Send the initialized packet of type PT to the QUAVIRA with TransferAll as the PacketAction.
-                byte[] Send = packet.ConvertToPacket();
-                byte[] returnBytes = SocketClient.SendReceive(this.IP, this.Port, Send);
+                byte[] sendBytes = packet.ConvertToPacket();
+                byte[] returnBytes = SocketClient.SendReceive(this.IP, this.Port, sendBytes);
 
                 if (null == returnBytes)
                 {

@@ -9,7 +9,7 @@ namespace ActiveNet
     /// </summary>
     public class ComboBoxWithTooltip : ComboBox
     {
-        private readonly ToolTip toolTip1 = new ToolTip();
+        private readonly ToolTip _toolTip = new ToolTip();
 
         public ComboBoxWithTooltip()
         {
@@ -37,7 +37,7 @@ namespace ActiveNet
             if (e.Index < 0) return;
             // Only a ComboBoxWithTooltipItem has a tooltip; other items are shown as the box
             // formats them.
-            var stringItem = Items[e.Index] as ComboBoxWithTooltipItem;
+            var tooltipItem = Items[e.Index] as ComboBoxWithTooltipItem;
             string itemText = GetItemText(Items[e.Index]);
 
             e.DrawBackground();
@@ -45,8 +45,8 @@ namespace ActiveNet
             using (var br = new SolidBrush(e.ForeColor))
                 e.Graphics.DrawString(itemText, e.Font, br, e.Bounds);
 
-            if (stringItem != null && (e.State & DrawItemState.Selected) == DrawItemState.Selected)
-                toolTip1.Show(stringItem.Tooltip.ToString(), this, e.Bounds.Right, e.Bounds.Bottom);
+            if (tooltipItem != null && (e.State & DrawItemState.Selected) == DrawItemState.Selected)
+                _toolTip.Show(tooltipItem.Tooltip.ToString(), this, e.Bounds.Right, e.Bounds.Bottom);
 
             e.DrawFocusRectangle();
         }
@@ -55,7 +55,7 @@ namespace ActiveNet
         {
             // Hides the tooltip that stays shown after the last selected item once the list
             // closes.
-            toolTip1.Hide(this);
+            _toolTip.Hide(this);
             base.OnDropDownClosed(e);
         }
     }

@@ -18,12 +18,12 @@ namespace ActiveNet
             Application.SetCompatibleTextRenderingDefault(false);
             // The GUID attribute of this assembly names the mutex, so every copy of the same build
             // competes for one name; an assembly without a GuidAttribute throws here.
-            var gAppGuid = ((GuidAttribute) (Assembly.GetExecutingAssembly()
+            var appGuid = ((GuidAttribute) (Assembly.GetExecutingAssembly()
                 .GetCustomAttributes(typeof(GuidAttribute), false)
                 .GetValue(0))).Value;
             // The "Global\\" prefix makes the mutex visible across user sessions, so a second copy
             // is refused even from another login.
-            using (var mutex = new Mutex(false, "Global\\" + gAppGuid))
+            using (var mutex = new Mutex(false, "Global\\" + appGuid))
             {
                 // A zero timeout tests ownership without blocking; the mutex stays held until the
                 // using block disposes it after the form closes.

@@ -65,13 +65,13 @@ namespace ActiveNet
                 fileInfo = AddFilesToDelete(updatePath, structure);
 
                 // Now write the file out
-                string json = structure.ToYAML();
+                string yaml = structure.ToYAML();
 
                 try
                 {
                     using (StreamWriter outputFile = new StreamWriter(yamlFile))
                     {
-                        outputFile.WriteLine(json);
+                        outputFile.WriteLine(yaml);
                     }
                 }
                 catch (Exception ex)
