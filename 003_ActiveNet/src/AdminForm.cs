@@ -71,9 +71,9 @@ namespace ActiveNet
         {
             if (!_locked) UnlockForm();
 
-            var managePocketBox = (ComboBox)tabControl1.TabPages[2].Controls["pocketBox"];
-            var manageDirectionBox = (ComboBox)tabControl1.TabPages[2].Controls["directionBox"];
-            var durationBox = (TextBox)tabControl1.TabPages[2].Controls["durationBox"];
+            var managePocketBox = (ComboBox)tabControl1.TabPages[(int)Tab.ManualDrive].Controls["pocketBox"];
+            var manageDirectionBox = (ComboBox)tabControl1.TabPages[(int)Tab.ManualDrive].Controls["directionBox"];
+            var durationBox = (TextBox)tabControl1.TabPages[(int)Tab.ManualDrive].Controls["durationBox"];
 
             managePocketBox.SelectedIndex = 0;
             manageDirectionBox.SelectedIndex = 0;
@@ -329,10 +329,10 @@ namespace ActiveNet
         private ToolOpMemoryDump MemoryDump()
         {
             var md = new ToolOpMemoryDump();
-            ushort dumpSize;
-            ushort.TryParse(dumpBaseBox.Text, out dumpSize);
+            ushort baseAddress;
+            ushort.TryParse(dumpBaseBox.Text, out baseAddress);
 
-            md.BaseAddress = dumpSize;
+            md.BaseAddress = baseAddress;
             
             return md;
         }
@@ -350,7 +350,7 @@ namespace ActiveNet
                 ushort.TryParse(readAddressBox.Text, out addr);
             }
             rv.Address = addr; 
-            rv.DataType = (ToolOpReadValue.Type)(byte)(readSizeBox.SelectedIndex);
+            rv.DataType = (ToolOpReadValue.Type)readSizeBox.SelectedIndex;
             rv.Value = 0;
             return rv;
         }
@@ -368,7 +368,7 @@ namespace ActiveNet
                 ushort.TryParse(writeAddressBox.Text, out addr);
             }
             wv.Address = addr;
-            wv.DataType = (ToolOpWriteValue.Type)(byte)(writeSizeBox.SelectedIndex);
+            wv.DataType = (ToolOpWriteValue.Type)writeSizeBox.SelectedIndex;
             wv.Value = long.Parse(writeValueBox.Text);
 
             return wv;

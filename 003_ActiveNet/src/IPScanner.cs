@@ -90,11 +90,10 @@ namespace ActiveNet
         /// </summary>
         public bool StartScan(IPAddress ipAddress, IPAddress subnetMask)
         {
-            IPAddress ipAddr = ipAddress, maskAddr = subnetMask;
-            IPSegment segment = new IPSegment(ipAddr.ToString(), maskAddr.ToString());
+            IPSegment segment = new IPSegment(ipAddress.ToString(), subnetMask.ToString());
 
             uint totalHosts = 0;
-            foreach (uint ipAddress2 in segment.Hosts())
+            foreach (uint host in segment.Hosts())
             {
                 totalHosts++;
             }
@@ -115,8 +114,7 @@ namespace ActiveNet
                 _scannerStatus.NumDone = 0;
             }
 
-            var startTime = DateTime.Now;
-            foreach (uint ipAddress2 in segment.Hosts())
+            foreach (uint host in segment.Hosts())
             {
                 // Cancelling stops further hosts being queued. Pings already queued still run, but
                 // they raise no event.
@@ -128,7 +126,7 @@ namespace ActiveNet
                 // computed.
                 lock (_scannerStatus.Lock) { _scannerStatus.NumStarted++; }
                 // A fresh local on each iteration, so every closure keeps its own address.
-                string loopIp = IPSegment.ToIpString(ipAddress2);
+                string loopIp = IPSegment.ToIpString(host);
                 System.Threading.ThreadPool.QueueUserWorkItem(state =>
                                                               {
                                                                   string name = null;
@@ -158,7 +156,6 @@ namespace ActiveNet
                                                               }
                                                              );
             }
-            _ = (DateTime.Now - startTime).TotalMilliseconds;
             return true;
         }
 

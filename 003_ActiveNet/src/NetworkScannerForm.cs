@@ -100,8 +100,7 @@ namespace ActiveNet
             {
                 // legit IP address and subnet mask
                 IPSegment targetSubnet = new IPSegment(ip.ToString(), mask.ToString());
-                uint ipsTotal = 0;
-                ipsTotal = targetSubnet.NumberOfHosts;
+                uint ipsTotal = targetSubnet.NumberOfHosts;
                 // Scans over 4096 hosts are refused, and scans over 512 need confirmation, which
                 // keeps a blocking scan bounded.
                 if (ipsTotal > 4096)
@@ -139,14 +138,14 @@ namespace ActiveNet
                 var records = RunScan((int) ipsTotal);
 
                 interfaceList.Items.Clear();
-                foreach (IpRecord s in records)
+                foreach (IpRecord record in records)
                 {
-                    ListViewItem li = interfaceList.Items.Add(s.ip);
-                    li.SubItems.Add(s.name);
+                    ListViewItem li = interfaceList.Items.Add(record.ip);
+                    li.SubItems.Add(record.name);
                     // Interfaces that are already configured are greyed out, and that grey colour
                     // is what InterfaceList_SelectedIndexChanged uses to stop them being added
                     // again.
-                    if (_existingInterfaces.Contains(s.ip)) li.BackColor = Color.LightGray;
+                    if (_existingInterfaces.Contains(record.ip)) li.BackColor = Color.LightGray;
                 }
 
                 interfaceList.Enabled = true;
@@ -211,11 +210,11 @@ namespace ActiveNet
                     ipObj = _targets.Dequeue();
                 }
                 string ip = ipObj.ToString();
-                Ping p = new Ping();
-                PingReply r;
+                Ping ping = new Ping();
+                PingReply reply;
                 try
                 {
-                    r = p.Send(ip, 1000);
+                    reply = ping.Send(ip, 1000);
                 }
                 catch (Exception)
                 {
@@ -225,9 +224,9 @@ namespace ActiveNet
                 }
                 finally
                 {
-                    p.Dispose();
+                    ping.Dispose();
                 }
-                if (r.Status == IPStatus.Success)
+                if (reply.Status == IPStatus.Success)
                 {
                     string name = "";
                     try
