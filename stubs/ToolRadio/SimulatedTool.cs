@@ -107,7 +107,6 @@ namespace ToolRadio
                 case Constants.OpCode.TOOL_STATUS:
                     return StatusReport();
 
-                // ESBPacketAdjustment writes this opcode as a literal 3.
                 case Constants.OpCode.ACT_ADJUST:
                     Adjust(reader);
                     return StatusReport();
